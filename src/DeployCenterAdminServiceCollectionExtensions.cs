@@ -16,18 +16,18 @@ public static class DeployCenterAdminServiceCollectionExtensions
         DeployCenterAdminLocaleExtensions.AddDeployCenterAdminLocales();
         services.AddAdminModuleUi<DeployCenterAdminModuleUi>();
         services.TryAddScoped(sp => new DeployCenterAdminApiClient(sp.GetRequiredService<BrinoRex.Admin.Services.AdminAuthorizedHttpClient>()));
-        services.AddBrinoRexAgentPage<DeployCenterOverviewPageModel>();
+        // services.AddBrinoRexAgentPage<DeployCenterOverviewPageModel>(); (not in the build yet)
         services.AddBrinoRexAgentPage<DeployCenterProjectsPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterTriggersPageModel>();
-        services.AddBrinoRexAgentPage<DeployCenterSettingsPageModel>();
+        // services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterTriggersPageModel>(); (not in the build yet)
+        // services.AddBrinoRexAgentPage<DeployCenterSettingsPageModel>(); (not in the build yet)
         return services;
     }
 }

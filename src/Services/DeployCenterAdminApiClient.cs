@@ -1,0 +1,87 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using BrinoRex.Admin.Services;
+
+namespace BrinoRex.DeployCenter.Admin.Services;
+
+/// <summary>
+/// The module's client of the Deploy Center REST API (<c>api/deploycenter/</c> under the shell's
+/// authorized client). It never throws to a page model: a failed or unreachable call is a failed
+/// result whose <c>Error</c> carries the raw response body, or the exception message when no
+/// response came.
+/// </summary>
+public sealed class DeployCenterAdminApiClient
+{
+    private const string Root = "api/deploycenter/";
+    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
+    private readonly HttpClient _http;
+
+    /// <summary>Creates the client over the shell's authorized HTTP client.</summary>
+    public DeployCenterAdminApiClient(AdminAuthorizedHttpClient http)
+    {
+        _http = http;
+    }
+
+    /// <summary>Lists the projects; archived ones only when asked.</summary>
+    public Task<DeployCenterApiResult<List<DeployCenterProject>>> ListProjectsAsync(bool includeArchived = false)
+        => SendAsync<List<DeployCenterProject>>(HttpMethod.Get, $"projects?includeArchived={includeArchived}");
+
+    /// <summary>Creates a project; the server assigns its id.</summary>
+    public Task<DeployCenterApiResult<DeployCenterProject>> CreateProjectAsync(DeployCenterProject project)
+        => SendAsync<DeployCenterProject>(HttpMethod.Post, "projects", project);
+
+    /// <summary>Updates a project's name, key, type and description.</summary>
+    public Task<DeployCenterApiResult<DeployCenterProject>> UpdateProjectAsync(Guid id, string name, string key, string projectType, string? description)
+        => SendAsync<DeployCenterProject>(HttpMethod.Put, $"projects/{id}", new { name, key, projectType, description });
+
+    /// <summary>Archives a project.</summary>
+    public Task<DeployCenterApiResult> ArchiveProjectAsync(Guid id)
+        => SendAsync(HttpMethod.Post, $"projects/{id}/archive");
+
+    /// <summary>Sends a request whose answer carries a JSON body.</summary>
+    private async Task<DeployCenterApiResult<T>> SendAsync<T>(HttpMethod method, string path, object? body = null)
+    {
+        try
+        {
+            using HttpResponseMessage response = await SendCoreAsync(method, path, body).ConfigureAwait(false);
+            if (!response.IsSuccessStatusCode)
+            {
+                return DeployCenterApiResult<T>.Fail(response.StatusCode, await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+            }
+
+            T? value = await response.Content.ReadFromJsonAsync<T>(Json).ConfigureAwait(false);
+            return DeployCenterApiResult<T>.Ok(value!, response.StatusCode);
+        }
+        catch (Exception ex)
+        {
+            return DeployCenterApiResult<T>.Fail(null, ex.Message);
+        }
+    }
+
+    /// <summary>Sends a command whose answer carries no value.</summary>
+    private async Task<DeployCenterApiResult> SendAsync(HttpMethod method, string path, object? body = null)
+    {
+        try
+        {
+            using HttpResponseMessage response = await SendCoreAsync(method, path, body).ConfigureAwait(false);
+            return response.IsSuccessStatusCode
+                ? new DeployCenterApiResult(true, response.StatusCode, null)
+                : new DeployCenterApiResult(false, response.StatusCode, await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+        }
+        catch (Exception ex)
+        {
+            return new DeployCenterApiResult(false, null, ex.Message);
+        }
+    }
+
+    private Task<HttpResponseMessage> SendCoreAsync(HttpMethod method, string path, object? body)
+    {
+        var request = new HttpRequestMessage(method, Root + path);
+        if (body is not null)
+        {
+            request.Content = JsonContent.Create(body, body.GetType(), options: Json);
+        }
+
+        return _http.SendAsync(request);
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in Deploy Center server: its whole state, in memory, first read from the seed data file.
+using System.Text.Json;
+using BrinoRex.DeployCenter.Admin.Services;
+
+namespace AdminHost.Server;
+
+/// <summary>What the stand-in server keeps; every endpoint reads and changes it under <see cref="Gate"/>.</summary>
+public sealed class DeployCenterServerState
+{
+    /// <summary>The JSON shape of the API and of the seed file.</summary>
+    public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
+
+    /// <summary>Serializes every read and change.</summary>
+    public object Gate { get; } = new();
+
+    public List<DeployCenterProject> Projects { get; set; } = [];
+
+    /// <summary>Reads the seed data file.</summary>
+    public static DeployCenterServerState Load(string path)
+        => JsonSerializer.Deserialize<DeployCenterServerState>(File.ReadAllText(path), Json) ?? new();
+}
