@@ -18,7 +18,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         services.TryAddScoped(sp => new DeployCenterAdminApiClient(sp.GetRequiredService<BrinoRex.Admin.Services.AdminAuthorizedHttpClient>()));
         // services.AddBrinoRexAgentPage<DeployCenterOverviewPageModel>(); (not in the build yet)
         services.AddBrinoRexAgentPage<DeployCenterProjectsPageModel>();
-        // services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)

@@ -38,6 +38,50 @@ public sealed class DeployCenterAdminApiClient
     public Task<DeployCenterApiResult> ArchiveProjectAsync(Guid id)
         => SendAsync(HttpMethod.Post, $"projects/{id}/archive");
 
+    /// <summary>Reads one project; an unknown id answers 404.</summary>
+    public Task<DeployCenterApiResult<DeployCenterProject>> GetProjectAsync(Guid id)
+        => SendAsync<DeployCenterProject>(HttpMethod.Get, $"projects/{id}");
+
+    /// <summary>Lists a project's environments.</summary>
+    public Task<DeployCenterApiResult<List<DeployCenterEnvironment>>> ListEnvironmentsAsync(Guid projectId)
+        => SendAsync<List<DeployCenterEnvironment>>(HttpMethod.Get, $"projects/{projectId}/environments");
+
+    /// <summary>Creates an environment in a project.</summary>
+    public Task<DeployCenterApiResult<DeployCenterEnvironment>> CreateEnvironmentAsync(Guid projectId, DeployCenterEnvironment environment)
+        => SendAsync<DeployCenterEnvironment>(HttpMethod.Post, $"projects/{projectId}/environments", environment);
+
+    /// <summary>Updates an environment's name, key and settings.</summary>
+    public Task<DeployCenterApiResult<DeployCenterEnvironment>> UpdateEnvironmentAsync(Guid projectId, Guid environmentId, DeployCenterEnvironment environment)
+        => SendAsync<DeployCenterEnvironment>(HttpMethod.Put, $"projects/{projectId}/environments/{environmentId}", environment);
+
+    /// <summary>Deletes an environment; refused while a pipeline targets it.</summary>
+    public Task<DeployCenterApiResult> DeleteEnvironmentAsync(Guid projectId, Guid environmentId)
+        => SendAsync(HttpMethod.Delete, $"projects/{projectId}/environments/{environmentId}");
+
+    /// <summary>Lists the names and times of an environment's secrets; values never come back.</summary>
+    public Task<DeployCenterApiResult<List<DeployCenterEnvironmentSecret>>> ListEnvironmentSecretsAsync(Guid environmentId)
+        => SendAsync<List<DeployCenterEnvironmentSecret>>(HttpMethod.Get, $"environments/{environmentId}/secrets");
+
+    /// <summary>Creates or overwrites a secret of an environment.</summary>
+    public Task<DeployCenterApiResult> SetEnvironmentSecretAsync(Guid environmentId, string name, string value)
+        => SendAsync(HttpMethod.Put, $"environments/{environmentId}/secrets/{Uri.EscapeDataString(name)}", new { value });
+
+    /// <summary>Deletes a secret of an environment.</summary>
+    public Task<DeployCenterApiResult> DeleteEnvironmentSecretAsync(Guid environmentId, string name)
+        => SendAsync(HttpMethod.Delete, $"environments/{environmentId}/secrets/{Uri.EscapeDataString(name)}");
+
+    /// <summary>Lists a project's pipelines.</summary>
+    public Task<DeployCenterApiResult<List<DeployCenterPipeline>>> ListPipelinesAsync(Guid projectId)
+        => SendAsync<List<DeployCenterPipeline>>(HttpMethod.Get, $"projects/{projectId}/pipelines");
+
+    /// <summary>Creates a pipeline in a project.</summary>
+    public Task<DeployCenterApiResult<DeployCenterPipeline>> CreatePipelineAsync(Guid projectId, DeployCenterPipeline pipeline)
+        => SendAsync<DeployCenterPipeline>(HttpMethod.Post, $"projects/{projectId}/pipelines", pipeline);
+
+    /// <summary>Deletes a pipeline; refused once it has executions.</summary>
+    public Task<DeployCenterApiResult> DeletePipelineAsync(Guid projectId, Guid pipelineId)
+        => SendAsync(HttpMethod.Delete, $"projects/{projectId}/pipelines/{pipelineId}");
+
     /// <summary>Sends a request whose answer carries a JSON body.</summary>
     private async Task<DeployCenterApiResult<T>> SendAsync<T>(HttpMethod method, string path, object? body = null)
     {

@@ -8,6 +8,8 @@ namespace BrinoRex.AI.Abstractions
     {
         Medium,
         High,
+        Operate,
+        Destructive,
     }
 }
 

@@ -30,6 +30,15 @@ public abstract class ModuleTestContext : BunitContext
         where T : IComponent
         => page.WaitForElement($"button[data-agent-label=\"{agentLabel}\"]").ClickAsync(new());
 
+    /// <summary>Waits until no request is in flight and the assertion holds.</summary>
+    protected static void Settle<T>(IRenderedComponent<T> page, Action assertion)
+        where T : IComponent
+        => page.WaitForAssertion(() =>
+        {
+            Assert.Empty(page.FindAll(".sx-progress-ring"));
+            assertion();
+        });
+
     /// <summary>Types into the input with the given accessible name.</summary>
     protected static Task TypeAsync<T>(IRenderedComponent<T> page, string ariaLabel, string value)
         where T : IComponent

@@ -11,6 +11,7 @@ public static partial class DeployCenterApi
     {
         RouteGroupBuilder api = app.MapGroup("api/deploycenter");
         MapProjects(api);
+        MapProjectDetail(api);
     }
 
     /// <summary>A validation problem naming each required field that is blank, or null when none is.</summary>
@@ -32,6 +33,14 @@ public static partial class DeployCenterApi
             lock (s.Gate)
             {
                 return Results.Ok(s.Projects.Where(p => includeArchived || p.IsActive).ToList());
+            }
+        });
+
+        api.MapGet("projects/{id:guid}", (DeployCenterServerState s, Guid id) =>
+        {
+            lock (s.Gate)
+            {
+                return s.Projects.FirstOrDefault(p => p.Id == id) is { } project ? Results.Ok(project) : Results.NotFound();
             }
         });
 

@@ -14,6 +14,14 @@ public sealed class DeployCenterServerState
     public object Gate { get; } = new();
 
     public List<DeployCenterProject> Projects { get; set; } = [];
+    public List<DeployCenterEnvironment> Environments { get; set; } = [];
+    public List<DeployCenterPipeline> Pipelines { get; set; } = [];
+
+    /// <summary>Environment secrets with their values, which no endpoint returns.</summary>
+    public List<StoredSecret> Secrets { get; set; } = [];
+
+    /// <summary>An environment secret as the server keeps it.</summary>
+    public sealed record StoredSecret(Guid EnvironmentId, string Name, string Value, DateTimeOffset CreatedAt, DateTimeOffset UpdatedAt);
 
     /// <summary>Reads the seed data file.</summary>
     public static DeployCenterServerState Load(string path)

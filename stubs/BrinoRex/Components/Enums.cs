@@ -11,18 +11,20 @@ public enum VerticalAlignment { Center }
 
 public enum ButtonImportance { Primary, Secondary }
 
-public enum ButtonAppearance { Transparent, Secondary }
+public enum ButtonAppearance { Transparent, Secondary, Subtle }
 
-public enum MessageIntent { Danger }
+public enum MessageIntent { Danger, Error, Warning }
 
 public enum DataGridRowSize { Medium }
 
 public enum DataGridAlign { End }
 
-public enum TypographyVariant { Body1, Caption1, Title3 }
+public enum TypographyVariant { Body, Body1, Caption, Caption1, Label, Subtitle, Title3 }
 
-public enum BadgeAppearance { Success, Neutral }
+public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Success, Neutral }
 
 public enum MenuPlacement { Bottom }
 
 public enum MenuAlignment { End }
+
+public enum TextFieldType { Password }
