@@ -15,6 +15,8 @@ public abstract class ModuleTestContext : BunitContext
 {
     protected ModuleTestContext()
     {
+        // The in-memory server starts on the first request, which can take seconds on a cold run.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(15);
         Server = new WebApplicationFactory<Program>();
         JSInterop.Mode = JSRuntimeMode.Loose;
         Services.AddBrinoRexDeployCenterAdmin();
