@@ -16,13 +16,13 @@ public static class DeployCenterAdminServiceCollectionExtensions
         DeployCenterAdminLocaleExtensions.AddDeployCenterAdminLocales();
         services.AddAdminModuleUi<DeployCenterAdminModuleUi>();
         services.TryAddScoped(sp => new DeployCenterAdminApiClient(sp.GetRequiredService<BrinoRex.Admin.Services.AdminAuthorizedHttpClient>()));
-        // services.AddBrinoRexAgentPage<DeployCenterOverviewPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterOverviewPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterProjectsPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>(); (not in the build yet)

@@ -82,6 +82,25 @@ public sealed class DeployCenterAdminApiClient
     public Task<DeployCenterApiResult> DeletePipelineAsync(Guid projectId, Guid pipelineId)
         => SendAsync(HttpMethod.Delete, $"projects/{projectId}/pipelines/{pipelineId}");
 
+    /// <summary>Reads the engine's dashboard summary; a failure is an unavailable probe, never an exception.</summary>
+    public async Task<DeployCenterDashboardSummaryProbe> ReadDashboardSummaryAsync()
+    {
+        var result = await SendAsync<DeployCenterDashboardSummary>(HttpMethod.Get, "dashboard/summary").ConfigureAwait(false);
+        return new DeployCenterDashboardSummaryProbe(result.Success, result.StatusCode, result.Value, result.Error);
+    }
+
+    /// <summary>Lists the latest executions of all pipelines, newest first.</summary>
+    public Task<DeployCenterApiResult<List<DeployCenterExecution>>> ListRecentExecutionsAsync(int limit, bool includeArchived)
+        => SendAsync<List<DeployCenterExecution>>(HttpMethod.Get, $"executions?limit={limit}&includeArchived={includeArchived}");
+
+    /// <summary>Lists the step templates.</summary>
+    public Task<DeployCenterApiResult<List<DeployCenterStepTemplate>>> ListStepTemplatesAsync()
+        => SendAsync<List<DeployCenterStepTemplate>>(HttpMethod.Get, "step-templates");
+
+    /// <summary>Reads the latest version of a step template; 404 when it has none.</summary>
+    public Task<DeployCenterApiResult<DeployCenterStepTemplateVersion>> GetLatestStepTemplateVersionAsync(Guid templateId)
+        => SendAsync<DeployCenterStepTemplateVersion>(HttpMethod.Get, $"step-templates/{templateId}/versions/latest");
+
     /// <summary>Sends a request whose answer carries a JSON body.</summary>
     private async Task<DeployCenterApiResult<T>> SendAsync<T>(HttpMethod method, string path, object? body = null)
     {

@@ -12,6 +12,7 @@ public static partial class DeployCenterApi
         RouteGroupBuilder api = app.MapGroup("api/deploycenter");
         MapProjects(api);
         MapProjectDetail(api);
+        MapOverview(api);
     }
 
     /// <summary>A validation problem naming each required field that is blank, or null when none is.</summary>

@@ -17,6 +17,11 @@ public sealed class DeployCenterServerState
     public List<DeployCenterEnvironment> Environments { get; set; } = [];
     public List<DeployCenterPipeline> Pipelines { get; set; } = [];
 
+    public List<DeployCenterExecution> Executions { get; set; } = [];
+    public List<DeployCenterMonitor> Monitors { get; set; } = [];
+    public List<DeployCenterStepTemplate> StepTemplates { get; set; } = [];
+    public List<DeployCenterStepTemplateVersion> StepTemplateVersions { get; set; } = [];
+
     /// <summary>Environment secrets with their values, which no endpoint returns.</summary>
     public List<StoredSecret> Secrets { get; set; } = [];
 
