@@ -8,9 +8,10 @@ namespace BrinoRex.DeployCenter.Admin.Services;
 /// The module's client of the Deploy Center REST API (<c>api/deploycenter/</c> under the shell's
 /// authorized client). It never throws to a page model: a failed or unreachable call is a failed
 /// result whose <c>Error</c> carries the raw response body, or the exception message when no
-/// response came.
+/// response came. Each area's calls stand in a part of their own
+/// (<c>DeployCenterAdminApiClient.Area.cs</c>).
 /// </summary>
-public sealed class DeployCenterAdminApiClient
+public sealed partial class DeployCenterAdminApiClient
 {
     private const string Root = "api/deploycenter/";
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);

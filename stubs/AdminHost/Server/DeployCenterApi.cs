@@ -13,7 +13,23 @@ public static partial class DeployCenterApi
         MapProjects(api);
         MapProjectDetail(api);
         MapOverview(api);
+        MapPipelineEditor(api);
+        MapDeployments(api);
+        MapRunners(api);
+        MapTriggers(api);
+        MapMonitors(api);
+        MapStores(api);
+        MapSettings(api);
     }
+
+    // Each area maps its endpoints in a part of its own (DeployCenterApi.Area.cs).
+    static partial void MapPipelineEditor(RouteGroupBuilder api);
+    static partial void MapDeployments(RouteGroupBuilder api);
+    static partial void MapRunners(RouteGroupBuilder api);
+    static partial void MapTriggers(RouteGroupBuilder api);
+    static partial void MapMonitors(RouteGroupBuilder api);
+    static partial void MapStores(RouteGroupBuilder api);
+    static partial void MapSettings(RouteGroupBuilder api);
 
     /// <summary>A validation problem naming each required field that is blank, or null when none is.</summary>
     private static IResult? Required(params (string Field, string? Value)[] fields)

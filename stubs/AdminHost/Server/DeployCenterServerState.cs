@@ -4,8 +4,11 @@ using BrinoRex.DeployCenter.Admin.Services;
 
 namespace AdminHost.Server;
 
-/// <summary>What the stand-in server keeps; every endpoint reads and changes it under <see cref="Gate"/>.</summary>
-public sealed class DeployCenterServerState
+/// <summary>
+/// What the stand-in server keeps; every endpoint reads and changes it under <see cref="Gate"/>.
+/// Each area's collections stand in a part of their own (<c>DeployCenterServerState.Area.cs</c>).
+/// </summary>
+public sealed partial class DeployCenterServerState
 {
     /// <summary>The JSON shape of the API and of the seed file.</summary>
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
