@@ -19,7 +19,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         services.AddBrinoRexAgentPage<DeployCenterOverviewPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterProjectsPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>();
-        // services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
         services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();

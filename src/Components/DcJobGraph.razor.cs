@@ -9,7 +9,7 @@ namespace BrinoRex.DeployCenter.Admin.Components;
 public sealed record DcJobGraphNode(
     string Key,
     string Label,
-    string SubLabel,
+    string? SubLabel,
     IReadOnlyList<string> DependsOn,
     string? Status = null,
     string? BadgeText = null,

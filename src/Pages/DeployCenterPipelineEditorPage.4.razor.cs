@@ -17,7 +17,6 @@ namespace BrinoRex.DeployCenter.Admin.Pages
     /// handler config and assertions as raw JSON in SxJsonEditor controls (validated
     /// before save), and the step timeout.
     /// </summary>
-    [Route("/admin/deploycenter/pipelines/{PipelineId:guid}")]
     public partial class DeployCenterPipelineEditorPage : LocalizedComponentBase
     {
         #region Markup

@@ -10,8 +10,6 @@ using BrinoRex.DeployCenter.Admin.Services;
 
 public partial class DeployCenterPipelineEditorPage : LocalizedComponentBase
 {
-    private IDisposable? _locationLock;
-
     [Inject]
     private IJSRuntime JS { get; set; } = null!;
 

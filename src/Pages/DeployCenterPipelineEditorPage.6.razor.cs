@@ -6,10 +6,7 @@ using BrinoRex.AI.Abstractions;
 using BrinoRex.AI.Agents;
 using BrinoRex.Blazor.Components;
 using BrinoRex.Blazor.WebIDE.Services;
-using BrinoRex.DeployCenter.Admin.Models;
 using BrinoRex.DeployCenter.Admin.Services;
-using BrinoRex.DeployCenter.Admin.Services.Steps;
-using BrinoRex.DeployCenter.RunIndex;
 using BrinoRex.PageResult;
 
 namespace BrinoRex.DeployCenter.Admin.Pages;

@@ -4,6 +4,7 @@ namespace BrinoRex.DeployCenter.Admin.Services;
 
 /// <summary>
 /// Pipeline step; TemplateId and TemplateVersionId are null when not linked to a template.
+/// JobKey names the job of the pipeline's job graph the step belongs to.
 /// </summary>
 public sealed record DeployCenterPipelineStep(
     Guid Id,
@@ -15,4 +16,5 @@ public sealed record DeployCenterPipelineStep(
     string AssertionsJson,
     Guid? TemplateId,
     Guid? TemplateVersionId,
-    int? TimeoutMinutes);
+    int? TimeoutMinutes,
+    string? JobKey = null);

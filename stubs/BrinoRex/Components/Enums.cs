@@ -5,26 +5,32 @@ public enum ControlSize { None, Small, Medium, Large }
 
 public enum StackOrientation { Vertical, Horizontal }
 
-public enum HorizontalAlignment { Stretch, Center, End }
+public enum HorizontalAlignment { Stretch, Center, End, Right }
 
 public enum VerticalAlignment { Center }
 
-public enum ButtonImportance { Primary, Secondary }
+public enum ButtonImportance { Primary, Secondary, Accent, High, Standard }
 
-public enum ButtonAppearance { Transparent, Secondary, Subtle }
+public enum ButtonAppearance { Primary, Transparent, Secondary, Subtle, Outline, Neutral, Ghost, Accent }
 
-public enum MessageIntent { Danger, Error, Warning }
+public enum MessageIntent { Informational, Danger, Error, Warning }
 
 public enum DataGridRowSize { Medium }
 
 public enum DataGridAlign { End }
 
-public enum TypographyVariant { Body, Body1, Caption, Caption1, Label, Subtitle, Title3 }
+public enum TypographyVariant { Body, Body1, BodySmall, BodyHighlight, Caption, Caption1, Label, Subtitle, Subtitle2, Title3, H3 }
 
-public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Success, Neutral }
+public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Soft, Success, Neutral }
 
 public enum MenuPlacement { Bottom }
 
 public enum MenuAlignment { End }
 
 public enum TextFieldType { Password }
+
+public enum BadgeColor { Warning }
+
+public enum SplitterGapSides { Both }
+
+public enum TextAreaResize { Vertical }
