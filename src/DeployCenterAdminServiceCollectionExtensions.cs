@@ -26,7 +26,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         // services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterTriggersPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterTriggersPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterSettingsPageModel>(); (not in the build yet)
         return services;
     }

@@ -7,6 +7,7 @@ namespace BrinoRex.AI.Abstractions
     public enum BrinoRexToolRiskLevel
     {
         Medium,
+        Moderate,
         High,
         Operate,
         Destructive,
