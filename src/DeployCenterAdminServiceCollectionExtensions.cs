@@ -23,7 +23,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
         services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
-        // services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>(); (not in the build yet)
         services.AddBrinoRexAgentPage<DeployCenterTriggersPageModel>();
