@@ -24,8 +24,8 @@ public static class DeployCenterAdminServiceCollectionExtensions
         // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
         services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>();
+        services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterTriggersPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterSettingsPageModel>(); (not in the build yet)
         return services;

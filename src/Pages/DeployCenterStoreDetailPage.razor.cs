@@ -74,7 +74,7 @@ public partial class DeployCenterStoreDetailPage : LocalizedComponentBase
     /// Returns a tooltip only for Google Play accounts, to explain why app sync is unavailable
     /// there; null leaves the button without a title.
     /// </summary>
-    private string SyncAppsTitle(DeployCenterStoreDetailPageModel model)
+    private string? SyncAppsTitle(DeployCenterStoreDetailPageModel model)
     {
         if (!model.IsGooglePlay)
         {
@@ -87,7 +87,7 @@ public partial class DeployCenterStoreDetailPage : LocalizedComponentBase
     /// <summary>
     /// Null omits the aria-current attribute entirely on unselected rows.
     /// </summary>
-    private static string AriaCurrent(bool selected) => selected ? "true" : null;
+    private static string? AriaCurrent(bool selected) => selected ? "true" : null;
 
     private string JobChipLabel(DeployCenterStoreJob job) =>
         $"{JobTypeLabel(job.Type)} · {JobStatusLabel(job.Status)} · {SyncLabel(job.CreatedAt)}";

@@ -1,5 +1,3 @@
-using BrinoRex.Blazor.Components.Identity.State;
-
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
 [Route("/admin/deploycenter/stores")]

@@ -151,6 +151,7 @@ public sealed class DeployCenterStoresPageModel : SxPageModel
             return false;
         }
 
+        FormPlatform = Platforms.First(p => string.Equals(p, FormPlatform, StringComparison.OrdinalIgnoreCase));
         Loading = true;
         Error = null;
         NotifyChanged();
@@ -328,8 +329,8 @@ public sealed class DeployCenterStoresPageModel : SxPageModel
         // A name made only of whitespace fails here; on submit the name is trimmed, so "  Main  "
         // is stored as "Main".
         FormNameError = string.IsNullOrWhiteSpace(FormName) ? "Display name is required." : null;
-        // The platform check ignores case, so "googleplay" passes, but FormPlatform is sent to the
-        // server exactly as entered, not rewritten to the listed spelling.
+        // The platform check ignores case, so "googleplay" passes; the create call then sends the
+        // listed spelling ("GooglePlay").
         FormPlatformError = requirePlatform && !Platforms.Contains(FormPlatform, StringComparer.OrdinalIgnoreCase)
             ? "Platform must be one of: AppleAppStore, GooglePlay, MicrosoftStore."
             : null;

@@ -20,11 +20,11 @@ public sealed record DeployCenterStoreRelease(
 /// Write-only shape carrying the store secrets an administrator enters.
 /// </summary>
 public sealed record DeployCenterStoreCredentialsWrite(
-    string AppleIssuerId,
-    string AppleKeyId,
-    string ApplePrivateKeyPem,
-    string GoogleServiceAccountJson,
-    string MicrosoftTenantId,
-    string MicrosoftClientId,
-    string MicrosoftClientSecret
+    string? AppleIssuerId,
+    string? AppleKeyId,
+    string? ApplePrivateKeyPem,
+    string? GoogleServiceAccountJson,
+    string? MicrosoftTenantId,
+    string? MicrosoftClientId,
+    string? MicrosoftClientSecret
 );

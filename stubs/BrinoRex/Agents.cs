@@ -10,6 +10,10 @@ namespace BrinoRex.AI.Abstractions
         High,
         Operate,
         Destructive,
+        Confirmation,
+        Danger,
+        Mutating,
+        External,
     }
 }
 

@@ -34,7 +34,7 @@ namespace BrinoRex.Blazor.Components
 
         /// <summary>The captured attributes a browser element can hold (strings, numbers, flags).</summary>
         protected IEnumerable<KeyValuePair<string, object>> Attrs =>
-            AdditionalAttributes?.Where(a => a.Value is string or bool || a.Value.GetType().IsPrimitive) ?? [];
+            AdditionalAttributes?.Where(a => a.Value is string or bool || a.Value?.GetType().IsPrimitive == true) ?? [];
     }
 
     /// <summary>Creates a page model with the page's factory, starts it, re-renders on its changes and disposes it.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for the maker's component enums: the members the module's files name.
 namespace BrinoRex.Blazor.Components;
 
-public enum ControlSize { None, Small, Medium, Large }
+public enum ControlSize { None, Small, Medium, Large, ExtraLarge }
 
 public enum StackOrientation { Vertical, Horizontal }
 
@@ -9,7 +9,7 @@ public enum HorizontalAlignment { Stretch, Center, End }
 
 public enum VerticalAlignment { Center }
 
-public enum ButtonImportance { Primary, Secondary }
+public enum ButtonImportance { Primary, Secondary, Subtle }
 
 public enum ButtonAppearance { Transparent, Secondary, Subtle }
 
@@ -19,9 +19,9 @@ public enum DataGridRowSize { Medium }
 
 public enum DataGridAlign { End }
 
-public enum TypographyVariant { Body, Body1, Caption, Caption1, Label, Subtitle, Title3 }
+public enum TypographyVariant { Body, Body1, Caption, Caption1, Label, Subtitle, Title3, Subtitle1, Subtitle2, Body2, Body2Strong }
 
-public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Success, Neutral }
+public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Success, Neutral, Danger, Informative, Warning, Error }
 
 public enum MenuPlacement { Bottom }
 
