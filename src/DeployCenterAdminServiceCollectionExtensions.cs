@@ -27,7 +27,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterTriggersPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterSettingsPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterSettingsPageModel>();
         return services;
     }
 }

@@ -727,7 +727,7 @@ public sealed class DeployCenterSettingsPageModel : SxPageModel
     internal static string ConfigSampleOf(string kind) => kind.ToLowerInvariant() switch
     {
         "webhook" => WebhookConfigSample,
-        "nextuiinbox" => BrinoRexInboxConfigSample,
+        "brinorexinbox" => BrinoRexInboxConfigSample,
         _ => EmailConfigSample
     };
 

@@ -14,6 +14,8 @@ namespace BrinoRex.AI.Abstractions
         Danger,
         Mutating,
         External,
+        NeedsApproval,
+        Write,
     }
 }
 

@@ -13,7 +13,7 @@ public enum ButtonImportance { Primary, Secondary, Subtle }
 
 public enum ButtonAppearance { Transparent, Secondary, Subtle }
 
-public enum MessageIntent { Danger, Error, Warning }
+public enum MessageIntent { Danger, Error, Warning, Success }
 
 public enum DataGridRowSize { Medium }
 
