@@ -24,10 +24,10 @@ public static class DeployCenterAdminServiceCollectionExtensions
         // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
         services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>();
-        // services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>();
+        services.AddBrinoRexAgentPage<DeployCenterStoreDetailPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterTriggersPageModel>();
-        // services.AddBrinoRexAgentPage<DeployCenterSettingsPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterSettingsPageModel>();
         return services;
     }
 }

@@ -11,6 +11,12 @@ namespace BrinoRex.AI.Abstractions
         High,
         Operate,
         Destructive,
+        Confirmation,
+        Danger,
+        Mutating,
+        External,
+        NeedsApproval,
+        Write,
     }
 }
 
