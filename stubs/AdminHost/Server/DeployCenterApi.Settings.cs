@@ -1,7 +1,7 @@
 // Stand-in Deploy Center server: its health, notification channels (a webhook test really posts to the
 // configured address; other kinds cannot be delivered from here), and project configuration bundles
-// (export with secret names only; import creates or updates by key). Triggers are not carried: this
-// server keeps none.
+// (export with secret names only; import creates or updates by key; a trigger's token and secret are
+// never carried, so an imported webhook trigger gets a new token).
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -233,7 +233,8 @@ public static partial class DeployCenterApi
             environments.Select(e => new BundleEnvironment(e.EnvironmentKey, e.EnvironmentName, e.SettingsJson is null ? null : JsonNode.Parse(e.SettingsJson),
                 s.Secrets.Where(x => x.EnvironmentId == e.Id).Select(x => x.Name).OrderBy(n => n).ToList())).ToList(),
             pipelines.Select(p => new BundlePipeline(p.Key, p.Name, environments.FirstOrDefault(e => e.Id == p.TargetEnvironmentId)?.EnvironmentKey, p.IsEnabled)).ToList(),
-            [],
+            s.Triggers.Where(t => pipelines.Any(p => p.Id == t.PipelineId))
+                .Select(t => new BundleTrigger(pipelines.First(p => p.Id == t.PipelineId).Key, t.Kind, t.CronExpression, t.Description, t.IsEnabled)).ToList(),
             s.StoreAccounts.Where(a => a.AllowedProjectIds.Contains(project.Id)).Select(a => new BundleStore(a.Platform, a.Name)).ToList(),
             s.Monitors.Select(m => (m, Probes: MapProbePipelines(m.ProbesJson, "pipelineId", "pipelineKey", PipelineKey, out int mapped), mapped))
                 .Where(x => x.mapped > 0).Select(x => new BundleMonitor(x.m.Name, x.m.IsEnabled, x.Probes)).ToList());
@@ -250,9 +251,14 @@ public static partial class DeployCenterApi
         Guid? projectId = s.Projects.FirstOrDefault(p => string.Equals(p.Key, key, StringComparison.OrdinalIgnoreCase))?.Id;
         var environmentKeys = (bundle.Environments ?? []).Select(e => e.Key)
             .Concat(s.Environments.Where(e => e.ProjectId == projectId).Select(e => e.EnvironmentKey)).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        var pipelineKeys = (bundle.Pipelines ?? []).Select(p => p.Key)
+            .Concat(s.Pipelines.Where(p => p.ProjectId == projectId).Select(p => p.Key)).ToHashSet(StringComparer.OrdinalIgnoreCase);
         return (bundle.Environments ?? []).Any(e => string.IsNullOrWhiteSpace(e.Key) || string.IsNullOrWhiteSpace(e.Name)) ? "Every environment needs a key and a name."
             : (bundle.Pipelines ?? []).FirstOrDefault(p => string.IsNullOrWhiteSpace(p.Key) || string.IsNullOrWhiteSpace(p.Name) || !environmentKeys.Contains(p.EnvironmentKey ?? "")) is { } pipeline
                 ? $"The pipeline '{pipeline.Key}' needs a key, a name and the key of an environment of the project."
+            : (bundle.Triggers ?? []).FirstOrDefault(t => !pipelineKeys.Contains(t.PipelineKey ?? "") || t.Kind is not ("Webhook" or "Schedule")
+                || (t.Kind == "Schedule" && ValidateCron(t.CronExpression) is not null)) is { } trigger
+                ? $"The {trigger.Kind} trigger on '{trigger.PipelineKey}' needs the key of a pipeline of the project, a known kind and, for a schedule, a valid cron expression."
             : (bundle.Stores ?? []).Any(a => !StorePlatforms.Contains(a.Platform) || string.IsNullOrWhiteSpace(a.Name)) ? "Every store account needs a known platform and a name."
             : (bundle.Monitors ?? []).Any(m => string.IsNullOrWhiteSpace(m.Name) || string.IsNullOrWhiteSpace(m.ProbesJson)) ? "Every monitor needs a name and probes."
             : overrides.Keys.FirstOrDefault(k => !(bundle.Environments ?? []).Any(e => string.Equals(e.Key, k, StringComparison.OrdinalIgnoreCase))) is { } unknown
@@ -300,6 +306,15 @@ public static partial class DeployCenterApi
             Upsert(s.Pipelines, index, new DeployCenterPipeline(index < 0 ? Guid.NewGuid() : s.Pipelines[index].Id, project.Id, b.Name!, index < 0 ? b.Key! : s.Pipelines[index].Key, target, b.IsEnabled));
         }
 
+        foreach (BundleTrigger b in bundle.Triggers ?? [])
+        {
+            Guid pipelineId = s.Pipelines.First(x => x.ProjectId == project.Id && string.Equals(x.Key, b.PipelineKey, StringComparison.OrdinalIgnoreCase)).Id;
+            index = s.Triggers.FindIndex(t => t.PipelineId == pipelineId && t.Kind == b.Kind && t.CronExpression == b.CronExpression);
+            Upsert(s.Triggers, index, index < 0
+                ? new StoredTrigger(Guid.NewGuid(), pipelineId, b.Kind!, b.IsEnabled, b.Kind == "Webhook" ? NewToken() : null, null, b.CronExpression, null, null, b.Description, now, now)
+                : s.Triggers[index] with { IsEnabled = b.IsEnabled, Description = b.Description, UpdatedAt = now });
+        }
+
         foreach (BundleStore b in bundle.Stores ?? [])
         {
             index = s.StoreAccounts.FindIndex(a => a.Platform == b.Platform && a.Name == b.Name);
@@ -323,7 +338,7 @@ public static partial class DeployCenterApi
                 : s.Monitors[index] with { IsEnabled = b.IsEnabled, ProbesJson = probes, UpdatedAt = now });
         }
 
-        return new DeployCenterBundleImportSummary(project.Id, bundle.Environments?.Count ?? 0, bundle.Pipelines?.Count ?? 0, 0,
+        return new DeployCenterBundleImportSummary(project.Id, bundle.Environments?.Count ?? 0, bundle.Pipelines?.Count ?? 0, bundle.Triggers?.Count ?? 0,
             bundle.Stores?.Count ?? 0, bundle.Monitors?.Count ?? 0, missing);
     }
 
@@ -372,7 +387,7 @@ public static partial class DeployCenterApi
 
     private sealed record BundleImport(string? Bundle, Dictionary<string, JsonObject>? SettingsOverrides);
 
-    private sealed record Bundle(BundleProject? Project, List<BundleEnvironment>? Environments, List<BundlePipeline>? Pipelines, List<JsonElement>? Triggers,
+    private sealed record Bundle(BundleProject? Project, List<BundleEnvironment>? Environments, List<BundlePipeline>? Pipelines, List<BundleTrigger>? Triggers,
         List<BundleStore>? Stores, List<BundleMonitor>? Monitors);
 
     private sealed record BundleProject(string? Key, string? Name, string? ProjectType, string? Description);
@@ -380,6 +395,8 @@ public static partial class DeployCenterApi
     private sealed record BundleEnvironment(string? Key, string? Name, JsonNode? Settings, List<string>? Secrets);
 
     private sealed record BundlePipeline(string? Key, string? Name, string? EnvironmentKey, bool IsEnabled = true);
+
+    private sealed record BundleTrigger(string? PipelineKey, string? Kind, string? CronExpression, string? Description, bool IsEnabled);
 
     private sealed record BundleStore(string? Platform, string? Name);
 
