@@ -21,7 +21,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>(); (not in the build yet)
         // services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>(); (not in the build yet)

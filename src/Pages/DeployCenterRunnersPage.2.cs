@@ -4,10 +4,7 @@ using BrinoRex.Blazor.CoreUI.Navigation.Menus;
 using BrinoRex.Blazor.Components;
 using BrinoRex.DeployCenter.Admin.Services;
 
-using BrinoRex.DeployCenter.Admin.Services.Navigation.Static;
-using BrinoRex.DeployCenter.Admin.Services.Pages;
-
-using Action = BrinoRex.DeployCenter.Admin.Services.Pages.DeployCenterRunnersPageModel.Action;
+using Action = BrinoRex.DeployCenter.Admin.Pages.DeployCenterRunnersPageModel.Action;
 
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
@@ -19,7 +16,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
     private bool m_IsToolbarBusy;
     private DeployCenterRunnersPageModel? m_Model;
 
-    [Inject] private DeployCenterRunnersPageModel Model
+    private DeployCenterRunnersPageModel Model
     {
         set => m_Model = value;
     }
@@ -227,7 +224,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                     {
                         // A null selection is stored as an empty set, so the target never holds
                         // null after an edit here.
-                        target.AllowedPipelineIds = selected ?? Enumerable.Empty<Guid>();
+                        target.AllowedPipelineIds = (selected ?? Enumerable.Empty<Guid>()).ToList();
                     }));
                     builder.AddComponentParameter(522, nameof(SxListbox<Guid>.Height), "7rem");
                     builder.AddComponentParameter(523, nameof(SxListbox<Guid>.AriaLabel), L["DeployCenterAdmin.Runners.Provisioning.PipelineScope"] + ": " + target.RunnerName);
@@ -284,7 +281,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
     private static bool IsValidRunnerProvisioningName(string? value)
         => !string.IsNullOrWhiteSpace(value) && RunnerProvisioningNameRegex.IsMatch(value.Trim());
 
-    private void HandleDrawerClose(DeployCenterRunnersPageModel model)
+    private void HandleDrawerCloseGuarded(DeployCenterRunnersPageModel model)
     {
         // CloseDrawer receives the busy flag and returns false when it refuses to close. A
         // successful close re-renders at once.

@@ -34,7 +34,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
     /// Only the closing transition matters here. Closing resets the copied flag and lets the model
     /// close the dialog, while opening needs no work.
     /// </summary>
-    private async Task HandleDrawerOpenChanged(DeployCenterRunnersPageModel model, bool open)
+    private async Task HandleTokenDialogOpenChanged(DeployCenterRunnersPageModel model, bool open)
     {
         if (!open)
         {
@@ -138,7 +138,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
         // Pipeline scope is only offered for execution tokens. Provisioner tokens render no scope
         // list and no scope error.
-        if (model.IsExecutionToken)
+        if (!model.CreatingProvisioningToken)
         {
             builder.OpenComponent<SxTypography>(1051);
             builder.AddComponentParameter(1052, "Variant", TypographyVariant.Body);
@@ -210,7 +210,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         builder.OpenComponent<SxButton>(1004);
         builder.AddComponentParameter(1005, "Importance", ButtonImportance.Secondary);
         builder.AddComponentParameter(1006, "IconStart", "download");
-        builder.AddComponentParameter(1007, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadTokenAsync(model)));
+        builder.AddComponentParameter(1007, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadTokenFileAsync(model)));
         builder.AddComponentParameter(1008, "AgentLabel", "Download the one-time registration token as an installer file");
         builder.AddAttribute(1009, "ChildContent", (RenderFragment)(text => text.AddContent(1010, L["DeployCenterAdmin.Runners.Tokens.Download"])));
         builder.CloseComponent();
@@ -244,7 +244,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         // Submit stays disabled while the model is loading, which prevents duplicate submissions.
         // It is also disabled until the model reports the form as valid.
         builder.AddComponentParameter(1097, "Disabled", model.Loading || !model.CanSubmitToken);
-        builder.AddComponentParameter(1098, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => model.SubmitTokenAsync()));
+        builder.AddComponentParameter(1098, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => model.CreateTokenAsync()));
         builder.AddComponentParameter(1099, "AgentLabel", "Create the registration token");
         builder.AddAttribute(1100, "ChildContent", (RenderFragment)(text => text.AddContent(1101, L["DeployCenterAdmin.Runners.Tokens.Submit"])));
         builder.CloseComponent();

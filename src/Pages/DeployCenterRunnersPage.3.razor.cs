@@ -9,18 +9,10 @@ namespace BrinoRex.DeployCenter.Admin.Pages;
 /// Runner management page inside DeployCenter, with the runners, tokens and
 /// provisioning tab panels.
 /// </summary>
-[Route("/admin/deploycenter/runners")]
 public partial class DeployCenterRunnersPage : LocalizedComponentBase
 {
 
     private DeployCenterRunnersPageModel model = null!;
-
-    /// <inheritdoc />
-    protected override async Task OnInitializedAsync()
-    {
-        model = new DeployCenterRunnersPageModel();
-        await model.LoadAsync();
-    }
 
     private sealed partial class mn
     {

@@ -8,7 +8,6 @@ using BrinoRex.DeployCenter.Admin.Services;
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
 /// <summary>Registered runners page.</summary>
-[Route("/admin/deploycenter/runners")]
 public partial class DeployCenterRunnersPage : LocalizedComponentBase
 {
     /// <summary>

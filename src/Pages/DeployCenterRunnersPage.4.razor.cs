@@ -7,7 +7,6 @@ using System.Text.Json;
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
 /// <summary>DeployCenter administration — runners and runner registration tokens.</summary>
-[Route("/admin/deploycenter/runners")]
 public partial class DeployCenterRunnersPage : LocalizedComponentBase
 {
     #region Runners grid

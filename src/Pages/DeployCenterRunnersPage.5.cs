@@ -143,7 +143,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
     {
         builder.OpenComponent<SxTypography>(0);
         builder.AddComponentParameter(1, "Variant", TypographyVariant.Body1);
-        builder.AddAttribute(2, "ChildContent", (RenderFragment)RenderProvisioningPlanCaption);
+        builder.AddAttribute(2, "ChildContent", (RenderFragment)BuildPlanResultLabel);
         builder.CloseComponent();
 
         builder.OpenElement(3, "div");

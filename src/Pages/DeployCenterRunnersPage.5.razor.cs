@@ -38,9 +38,9 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             builder.AddAttribute(677, "class", "sx-dcr-drawer-title");
             // tabindex -1 lets script focus the title without adding it to the Tab order.
             builder.AddAttribute(678, "tabindex", "-1");
-            // The captured reference is stored in drawerBody and replaced on every render that
+            // The captured reference is stored in _drawerHeading and replaced on every render that
             // emits this element. While no runner is selected, the element is not rendered at all.
-            builder.AddElementReferenceCapture(679, element => drawerBody = element);
+            builder.AddElementReferenceCapture(679, element => _drawerHeading = element);
             builder.OpenComponent<SxTypography>(680);
             builder.AddComponentParameter(681, "Variant", TypographyVariant.Subtitle1);
             builder.AddComponentParameter(682, "ChildContent", (RenderFragment)(content => content.AddContent(683, selected.Name)));
@@ -77,7 +77,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             builder.AddComponentParameter(697, "AriaLabel", L["DeployCenterAdmin.Runners.Detail.Close"].ToString());
             // The close handler is wrapped in a plain Action, so the button's callback does not
             // wait for the panel to finish closing.
-            builder.AddComponentParameter(698, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ClosePanelAsync())));
+            builder.AddComponentParameter(698, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => HandleDrawerClose(model))));
             builder.AddComponentParameter(699, "AgentLabel", "Close the runner detail drawer");
             builder.CloseComponent();
             builder.CloseElement();
@@ -381,7 +381,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                         builder.AddComponentParameter(873, "SelectedOptions", (IEnumerable<Guid>)model.AclDraftPipelineIds);
                         // Each change is routed through OnAclSelectionChanged, so the dirty flag
                         // and the draft are updated in one place.
-                        builder.AddComponentParameter(874, "SelectedOptionsChanged", EventCallback.Factory.Create<IEnumerable<Guid>>(this, new Action<IEnumerable<Guid>>(ids => OnAclSelectionChanged(ids))));
+                        builder.AddComponentParameter(874, "SelectedOptionsChanged", EventCallback.Factory.Create<IEnumerable<Guid>>(this, new Action<IEnumerable<Guid>>(ids => model.SetAclDraft(ids))));
                         builder.AddComponentParameter(875, "Height", "9rem");
                         builder.AddComponentParameter(876, "AriaLabel", L["DeployCenterAdmin.Runners.Acl.Title"].ToString());
                         builder.CloseComponent();
@@ -406,7 +406,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                     builder.AddComponentParameter(886, "Disabled", model.Loading || !model.AclDirty || model.AclDraftPipelineIds.Count == 0);
                     // Unlike the close and confirm actions, this callback awaits SaveAclAsync, so
                     // the component re-renders after the save has finished.
-                    builder.AddComponentParameter(887, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await SaveAclAsync()));
+                    builder.AddComponentParameter(887, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await model.SaveAclAsync()));
                     // The agent label includes the runner name, so each drawer's Save is uniquely
                     // identified.
                     builder.AddComponentParameter(888, "AgentLabel", $"Save the pipeline access control list for runner {selected.Name}");
@@ -486,7 +486,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 builder.AddComponentParameter(923, "Disabled", model.Loading);
                 // Disable goes through a confirmation step, while Enable, below, acts immediately
                 // because it is not destructive.
-                builder.AddComponentParameter(924, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ConfirmDisableAsync(selected))));
+                builder.AddComponentParameter(924, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => RequestDisable(selected))));
                 builder.AddComponentParameter(925, "AgentLabel", $"Disable runner {selected.Name}");
                 builder.AddComponentParameter(926, "ChildContent", (RenderFragment)(content => content.AddContent(927, L["DeployCenterAdmin.Runners.Action.Disable"])));
                 builder.CloseComponent();
@@ -499,7 +499,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 builder.AddComponentParameter(931, "Disabled", model.Loading);
                 // This callback awaits EnableAsync, so the drawer re-renders once the runner's new
                 // state has been applied.
-                builder.AddComponentParameter(932, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await EnableAsync(selected)));
+                builder.AddComponentParameter(932, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await EnableRunnerAsync(model, selected)));
                 builder.AddComponentParameter(933, "AgentLabel", $"Enable runner {selected.Name}");
                 builder.AddComponentParameter(934, "ChildContent", (RenderFragment)(content => content.AddContent(935, L["DeployCenterAdmin.Runners.Action.Enable"])));
                 builder.CloseComponent();
@@ -514,7 +514,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 builder.AddComponentParameter(939, "Disabled", model.Loading);
                 // Revoke is available whenever the page is not loading and does not depend on
                 // CanDelete.
-                builder.AddComponentParameter(940, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ConfirmRevokeAsync(selected))));
+                builder.AddComponentParameter(940, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => RequestAccessRevoke(selected))));
                 builder.AddComponentParameter(941, "AgentLabel", $"Revoke access for runner {selected.Name}");
                 builder.AddComponentParameter(942, "ChildContent", (RenderFragment)(content => content.AddContent(943, L["DeployCenterAdmin.Runners.Action.Revoke"])));
                 builder.CloseComponent();
@@ -530,7 +530,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 // The accessible name comes from the detail resource key, and the visible text
                 // from the action key.
                 builder.AddComponentParameter(951, "AriaLabel", L["DeployCenterAdmin.Runners.Detail.Delete"].ToString());
-                builder.AddComponentParameter(952, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => ConfirmDeleteAsync(selected))));
+                builder.AddComponentParameter(952, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => RequestDelete(selected))));
                 builder.AddComponentParameter(953, "AgentLabel", $"Delete runner {selected.Name}");
                 builder.AddComponentParameter(954, "ChildContent", (RenderFragment)(content => content.AddContent(955, L["DeployCenterAdmin.Runners.Action.Delete"])));
                 builder.CloseComponent();

@@ -24,8 +24,8 @@ public partial class DeployCenterRunnersPage
     private bool _focusDrawerPending;
     private bool _restoreRowFocusPending;
 
-    private static DeployCenterRunnersPageModel CreateModel(IServiceProvider services) =>
-        ActivatorUtilities.CreateInstance<DeployCenterRunnersPageModel>(services);
+    private DeployCenterRunnersPageModel CreateModel(IServiceProvider services) =>
+        model = m_Model = ActivatorUtilities.CreateInstance<DeployCenterRunnersPageModel>(services);
 
     /// <summary>
     /// A token with no expiry never counts as expired. A token expiring exactly now already counts

@@ -62,3 +62,9 @@ namespace BrinoRex.Admin.Services
         }
     }
 }
+
+namespace BrinoRex.Admin.Abstractions
+{
+    /// <summary>Marks the admin abstractions namespace, which the module imports; none of its types are used.</summary>
+    public static class AdminAbstractions;
+}

@@ -14,4 +14,14 @@ internal static class SxCss
 
     /// <summary>A class-name suffix for an enum member.</summary>
     public static string Name(Enum value) => value.ToString().ToLowerInvariant();
+
+    /// <summary>A time as people say it relative to now: "just now", "5 min ago", "in 3 days".</summary>
+    public static string Relative(DateTimeOffset value)
+    {
+        TimeSpan age = DateTimeOffset.UtcNow - value;
+        TimeSpan span = age.Duration();
+        string amount = span.TotalMinutes < 1 ? "" : span.TotalHours < 1 ? $"{(int)span.TotalMinutes} min"
+            : span.TotalDays < 2 ? $"{(int)span.TotalHours} h" : $"{(int)span.TotalDays} days";
+        return amount.Length == 0 ? "just now" : age > TimeSpan.Zero ? amount + " ago" : "in " + amount;
+    }
 }

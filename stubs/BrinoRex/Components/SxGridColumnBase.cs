@@ -52,3 +52,17 @@ public sealed class SxPropertyColumn<TItem, TProperty> : SxGridColumnBase<TItem>
         return builder => builder.AddContent(0, _getter!(item)?.ToString());
     }
 }
+
+/// <summary>A column with a header text whose cells are a text or a template.</summary>
+public sealed class SxDataGridColumn<TItem> : SxGridColumnBase<TItem>
+{
+    [Parameter] public string? Header { get; set; }
+    [Parameter] public Func<TItem, string>? CellTemplate { get; set; }
+    [Parameter] public RenderFragment<TItem>? ChildContent { get; set; }
+
+    /// <inheritdoc />
+    protected override void OnParametersSet() => Title = Header;
+
+    internal override RenderFragment Cell(TItem item)
+        => CellTemplate is not null ? builder => builder.AddContent(0, CellTemplate(item)) : ChildContent?.Invoke(item) ?? (_ => { });
+}
