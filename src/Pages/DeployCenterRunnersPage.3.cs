@@ -190,7 +190,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
     private void RenderCreatedTokenActions(RenderTreeBuilder builder, DeployCenterRunnersPageModel model)
     {
         // The "copied" caption only appears after a copy. The flag is reset on dismiss and on
-        // drawer close, so a later token never starts out marked as copied.
+        // dialog close, so a later token never starts out marked as copied.
         if (_tokenCopied)
         {
             builder.OpenComponent<SxTypography>(992);
