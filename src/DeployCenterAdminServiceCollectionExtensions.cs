@@ -21,7 +21,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterStoresPageModel>();
