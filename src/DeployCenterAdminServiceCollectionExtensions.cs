@@ -20,7 +20,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         services.AddBrinoRexAgentPage<DeployCenterProjectsPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>(); (not in the build yet)
-        // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>(); (not in the build yet)
         services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
         // services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>(); (not in the build yet)

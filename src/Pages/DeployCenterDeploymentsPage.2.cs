@@ -10,11 +10,8 @@ using BrinoRex.Blazor.Components;
 
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
-[Route("/admin/deploycenter/deployments")]
 public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
 {
-    private bool _confirmBatchArchive;
-
     /// <summary>
     /// Builds the confirmation dialog; it shows only while _confirmBatchArchive is true.
     /// </summary>

@@ -7,8 +7,6 @@ using Microsoft.Extensions.Configuration;
 using BrinoRex.Admin.Services;
 using BrinoRex.Admin.Services.Commands;
 using BrinoRex.Blazor.Components;
-using BrinoRex.DeployCenter.BlazorComponents.Dnd;
-using BrinoRex.DeployCenter.Runtime;
 
 /// <summary>
 /// Deployments work-queue page. Selecting a deployment shows a detail panel
@@ -66,7 +64,6 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
     /// </summary>
     private const int LaneRowHeight = 32;
     private const int LaneAxisHeight = 24;
-    private const int LaneTimelineWidth = 640;
     private const int LanePadRight = 16;
     private const int LanePadBottom = 8;
     private const int LaneBarInset = 6;

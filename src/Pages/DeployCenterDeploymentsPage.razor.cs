@@ -13,7 +13,6 @@ using BrinoRex.Blazor.Components.Identity;
 using BrinoRex.Blazor.Services;
 using BrinoRex.DeployCenter.Admin;
 using BrinoRex.DeployCenter.Admin.Services;
-using BrinoRex.DeployCenter.Items;
 
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
@@ -554,6 +553,44 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
 
     .sx-dcd-graph-wrap {
         padding-block: var(--sx-spacing-s);
+    }
+
+    /* Job graph: one column per dependency depth, a job stands right of what it needs. */
+    .sx-dcd-graph {
+        display: flex;
+        gap: var(--sx-spacing-l);
+        overflow-x: auto;
+    }
+
+    .sx-dcd-graph-column {
+        display: flex;
+        flex-direction: column;
+        gap: var(--sx-spacing-s);
+    }
+
+    .sx-dcd-graph-job {
+        display: flex;
+        flex-direction: column;
+        gap: var(--sx-spacing-xs);
+        align-items: flex-start;
+        min-width: 10rem;
+        padding: var(--sx-spacing-s);
+        color: inherit;
+        font: inherit;
+        text-align: start;
+        background: transparent;
+        border: 1px solid var(--sx-colorNeutralStroke2);
+        border-radius: var(--sx-borderRadiusMedium);
+        cursor: pointer;
+    }
+
+    .sx-dcd-graph-job[aria-pressed="true"] {
+        border-color: var(--sx-colorBrandStroke1, var(--sx-colorBrandBackground));
+    }
+
+    .sx-dcd-graph-needs {
+        color: var(--sx-colorNeutralForeground3);
+        font-size: var(--sx-font-size-sm);
     }
 
     /* Skipped keeps a non-color indicator (icon) and the dimming matches the graph node look. */

@@ -540,6 +540,30 @@ public sealed class DeployCenterDeploymentsPageModel : SxPageModel
         Details?.Execution is { } execution && IsWaitingApprovalStatus(execution.Status);
 
     /// <summary>
+    /// The selected execution: its list row, else the loaded details' execution (a run outside the
+    /// loaded list); null without a selection.
+    /// </summary>
+    public DeployCenterExecution? SelectedExecution =>
+        _executions.FirstOrDefault(e => e.Id == SelectedExecutionId) ?? Details?.Execution;
+
+    /// <summary>
+    /// Details of the selected execution (the same as <see cref="Details"/>).
+    /// </summary>
+    public DeployCenterExecutionDetails? SelectedDetails => Details;
+
+    /// <summary>
+    /// Whether the pipeline version the selected execution ran is gone; the API reports no
+    /// versions, so never.
+    /// </summary>
+    public bool SelectedVersionNotFound => false;
+
+    /// <summary>
+    /// Whether the preserved pipeline version of the selected execution is gone; the API reports
+    /// no versions, so never.
+    /// </summary>
+    public bool SelectedPreservedVersionNotFound => false;
+
+    /// <summary>
     /// Resolves a pipeline display name for a pipeline id through the catalog cache; the
     /// short id fallback keeps unresolved rows readable.
     /// </summary>

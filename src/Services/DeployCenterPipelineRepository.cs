@@ -23,7 +23,7 @@ public sealed record DeployCenterJobExecution(
     IReadOnlyList<DeployCenterExecutionStep> Steps,
     string? SchedulingBlocker = null);
 
-public sealed record DeployCenterTriggerRequest(Guid PipelineId, string TriggeredBy, string Note);
+public sealed record DeployCenterTriggerRequest(Guid PipelineId, string TriggeredBy, string? Note);
 
 /// <summary>
 /// Requested and Archived are separate counts.

@@ -6,6 +6,7 @@ namespace BrinoRex.AI.Abstractions
     /// <summary>How risky an agent action is.</summary>
     public enum BrinoRexToolRiskLevel
     {
+        Low,
         Medium,
         High,
         Operate,

@@ -5,7 +5,7 @@ public enum ControlSize { None, Small, Medium, Large }
 
 public enum StackOrientation { Vertical, Horizontal }
 
-public enum HorizontalAlignment { Stretch, Center, End }
+public enum HorizontalAlignment { Stretch, Center, End, Right }
 
 public enum VerticalAlignment { Center }
 
@@ -13,18 +13,20 @@ public enum ButtonImportance { Primary, Secondary }
 
 public enum ButtonAppearance { Transparent, Secondary, Subtle }
 
-public enum MessageIntent { Danger, Error, Warning }
+public enum MessageIntent { Danger, Error, Warning, Success }
 
 public enum DataGridRowSize { Medium }
 
 public enum DataGridAlign { End }
 
-public enum TypographyVariant { Body, Body1, Caption, Caption1, Label, Subtitle, Title3 }
+public enum TypographyVariant { Body, Body1, Caption, Caption1, Label, Subtitle, Subtitle1, Title3 }
 
-public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Success, Neutral }
+public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Success, Neutral, Warning, Danger, Informative, Secondary }
 
 public enum MenuPlacement { Bottom }
 
 public enum MenuAlignment { End }
 
 public enum TextFieldType { Password }
+
+public enum AlertSeverity { Info, Warning }
