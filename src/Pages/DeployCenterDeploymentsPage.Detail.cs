@@ -374,8 +374,8 @@ public partial class DeployCenterDeploymentsPage
     };
 
     private static string FormatSize(long bytes)
-        => bytes >= 1 << 20 ? $"{bytes / (double)(1 << 20):0.#} MB"
-            : bytes >= 1 << 10 ? $"{bytes / 1024.0:0.#} KB"
+        => bytes >= 1 << 20 ? string.Create(CultureInfo.InvariantCulture, $"{bytes / (double)(1 << 20):0.#} MB")
+            : bytes >= 1 << 10 ? string.Create(CultureInfo.InvariantCulture, $"{bytes / 1024.0:0.#} KB")
             : $"{bytes} B";
 
     /// <summary>
