@@ -231,6 +231,7 @@ public sealed class DeploymentsPageTests : ModuleTestContext
     public async Task The_artifacts_of_a_job_graph_are_grouped_by_job_in_graph_order()
     {
         var page = OpenExecution(FailedGraph);
+        Settle(page, () => Assert.Equal(3, page.FindAll("button[role=tab]").Count));
         await page.Find("button[role=tab]:last-child").ClickAsync(new());
 
         Settle(page, () => Assert.Equal(3, page.FindAll(".sx-dcd-artifact-group").Count));
