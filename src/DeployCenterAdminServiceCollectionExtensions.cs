@@ -20,7 +20,7 @@ public static class DeployCenterAdminServiceCollectionExtensions
         services.AddBrinoRexAgentPage<DeployCenterProjectsPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterProjectDetailPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterPipelineEditorPageModel>();
-        // services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>(); (not in the build yet)
+        services.AddBrinoRexAgentPage<DeployCenterDeploymentsPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterRunnersPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterTemplatesPageModel>();
         services.AddBrinoRexAgentPage<DeployCenterMonitorsPageModel>();

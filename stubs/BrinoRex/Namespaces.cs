@@ -22,3 +22,26 @@ namespace BrinoRex.Blazor.Components.Graph
     /// <summary>Marks the namespace.</summary>
     public static class NamespaceMarker;
 }
+namespace BrinoRex.Admin.Services.Commands
+{
+    /// <summary>Marks the namespace.</summary>
+    public static class NamespaceMarker;
+}
+
+namespace BrinoRex.Admin.Shell.Services
+{
+    /// <summary>Marks the namespace.</summary>
+    public static class NamespaceMarker;
+}
+
+namespace BrinoRex.Blazor.Components.I18n
+{
+    /// <summary>Marks the namespace.</summary>
+    public static class NamespaceMarker;
+}
+
+namespace BrinoRex.Blazor.Services
+{
+    /// <summary>Marks the namespace.</summary>
+    public static class NamespaceMarker;
+}

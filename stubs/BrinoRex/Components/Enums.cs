@@ -21,7 +21,7 @@ public enum DataGridAlign { End }
 
 public enum TypographyVariant { Body, Body1, BodySmall, BodyHighlight, Caption, Caption1, Label, Subtitle, Subtitle2, Title3, H3, Subtitle1, Body2, Body2Strong, BodyStrong }
 
-public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Soft, Success, Neutral, Danger, Informative, Warning, Error, Brand }
+public enum BadgeAppearance { Filled, Tint, Outline, Ghost, Soft, Success, Neutral, Danger, Informative, Warning, Error, Brand, Secondary }
 
 public enum MenuPlacement { Bottom }
 
