@@ -69,7 +69,7 @@ public sealed class ProjectDetailPageTests : ModuleTestContext
     }
 
     [Fact]
-    public async Task Pipelines_are_created_and_deleted_and_link_to_the_editor_and_deployments()
+    public async Task Pipelines_are_created_and_deleted_unless_they_ran_and_link_to_the_editor_and_deployments()
     {
         var page = Open(Storefront);
         await page.Find("button[role=tab]:last-child").ClickAsync(new());
@@ -89,6 +89,12 @@ public sealed class ProjectDetailPageTests : ModuleTestContext
         await ClickAsync(page, "Delete pipeline smoke");
         await ClickAsync(page, "Confirm deleting the pipeline");
         Settle(page, () => Assert.DoesNotContain("smoke", page.Find(".sx-tabpanel").TextContent));
+
+        // A pipeline that has run stays.
+        await ClickAsync(page, "Delete pipeline deploy-staging");
+        await ClickAsync(page, "Confirm deleting the pipeline");
+        Settle(page, () => Assert.Contains("has executions", page.Find(".sx-message-bar").TextContent));
+        Assert.Contains("deploy-staging", page.Find(".sx-tabpanel").TextContent);
     }
 
     [Fact]

@@ -178,6 +178,11 @@ public static partial class DeployCenterApi
         {
             lock (s.Gate)
             {
+                if (s.Executions.Any(e => e.PipelineId == id))
+                {
+                    return Results.Problem("The pipeline has executions and can't be deleted.", statusCode: StatusCodes.Status409Conflict);
+                }
+
                 return s.Pipelines.RemoveAll(p => p.Id == id && p.ProjectId == projectId) > 0 ? Results.NoContent() : Results.NotFound();
             }
         });
