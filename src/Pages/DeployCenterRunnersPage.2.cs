@@ -241,7 +241,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 {
                     stackBuilder.OpenComponent<SxButton>(0);
                     stackBuilder.AddComponentParameter(1, nameof(SxButton.Size), ControlSize.Medium);
-                    stackBuilder.AddComponentParameter(2, nameof(SxButton.OnClick), EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { }));
+                    stackBuilder.AddComponentParameter(2, nameof(SxButton.OnClick), EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { model.SetProvisioningRunTargetNames([target.RunnerName]); RequestProvisioning(); }));
                     stackBuilder.AddComponentParameter(3, nameof(SxButton.ChildContent), (RenderFragment)(buttonBuilder => buttonBuilder.AddContent(4, L["DeployCenterAdmin.UiText.CreateRunner"])));
                     stackBuilder.CloseComponent();
                 }));

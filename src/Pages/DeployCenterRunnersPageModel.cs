@@ -322,19 +322,19 @@ public sealed class DeployCenterRunnersPageModel : SxPageModel
 
     // ---- registration tokens ----
 
-    /// <summary>The registration tokens; revoked ones only while <see cref="ShowRevokedTokens"/> is on.</summary>
+    /// <summary>The registration tokens, revoked ones included.</summary>
     [SxAgentState("Registration tokens (id, name, role, expiry, last use, revoked time); values are never listed")]
     public IReadOnlyList<DeployCenterRunnerToken> Tokens { get; private set; } = [];
 
-    /// <summary>The older render code's name of <see cref="Tokens"/>.</summary>
-    [SxAgentIgnore("Alias of Tokens")]
-    public IReadOnlyList<DeployCenterRunnerToken> VisibleTokens => Tokens;
+    /// <summary>The listed tokens: revoked ones only while <see cref="ShowRevokedTokens"/> is on.</summary>
+    [SxAgentIgnore("Filtered view of Tokens")]
+    public IReadOnlyList<DeployCenterRunnerToken> VisibleTokens => ShowRevokedTokens ? Tokens : Tokens.Where(t => t.RevokedAt is null).ToList();
 
     /// <summary>Whether revoked tokens are listed too.</summary>
     [SxAgentState("Whether revoked tokens are listed too")]
     public bool ShowRevokedTokens { get; private set; }
 
-    /// <summary>How many listed tokens are revoked.</summary>
+    /// <summary>How many tokens are revoked.</summary>
     public int RevokedTokenCount => Tokens.Count(t => t.RevokedAt is not null);
 
     /// <summary>Loading, failed or ready state of the token list.</summary>
@@ -370,7 +370,7 @@ public sealed class DeployCenterRunnersPageModel : SxPageModel
     /// <summary>Reloads the token list.</summary>
     public async Task ReloadTokensAsync()
     {
-        var result = await apiClient.ListRunnerTokensAsync(ShowRevokedTokens).ConfigureAwait(false);
+        var result = await apiClient.ListRunnerTokensAsync(includeRevoked: true).ConfigureAwait(false);
         if (result.Success)
         {
             Tokens = result.Value ?? [];

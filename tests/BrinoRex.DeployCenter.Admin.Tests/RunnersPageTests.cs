@@ -1,5 +1,7 @@
+using System.Net.Http.Json;
 using System.Text;
 using BrinoRex.DeployCenter.Admin.Pages;
+using BrinoRex.DeployCenter.Admin.Services;
 using Microsoft.AspNetCore.Components;
 
 namespace BrinoRex.DeployCenter.Admin.Tests;
@@ -172,8 +174,16 @@ public sealed class RunnersPageTests : ModuleTestContext
     public async Task An_execution_token_with_an_expiry_is_shown_once_copied_downloaded_and_then_listed()
     {
         var page = Open();
-        await CreateTokenAsync(page, "build-linux-03", () => Change(page, "input[type=datetime-local]", InOneMonth()));
+        await CreateTokenAsync(page, "build-linux-03", async () =>
+        {
+            await Change(page, "input[type=datetime-local]", InOneMonth());
+            await Change(page, "input[aria-label=\"Pipeline scope: Deploy to staging\"]", true);
+            await Change(page, "input[aria-label=\"Pipeline scope: Beta build\"]", true);
+        });
         Ready(page, () => Assert.StartsWith("dcrt_", Text(page, ".sx-dcr-token-plain")));
+        var stored = await Server.CreateClient().GetFromJsonAsync<List<DeployCenterRunnerToken>>("api/deploycenter/runner-tokens");
+        Assert.Equal(["1c8f3b21-5d66-4a1f-9b32-000000000001", "1c8f3b21-5d66-4a1f-9b32-000000000003"],
+            stored!.Single(t => t.Name == "build-linux-03").AllowedPipelineIds!.Select(id => id.ToString()).Order());
         var value = Text(page, ".sx-dcr-token-plain");
 
         await Press(page, Dialog, "Copy");
@@ -203,6 +213,7 @@ public sealed class RunnersPageTests : ModuleTestContext
             await Change(page, "input[aria-label=\"Contracts\"]", "parallels-vm, macos-build");
             await Change(page, "input[aria-label=\"Storefront / Staging\"]", true);
             Assert.Contains("3 of 8 labels", Text(page, $"{Dialog} .sx-dcr-provision-capacity"));
+            Assert.Empty(page.FindAll($"{Dialog} [aria-label^=\"Pipeline scope\"]"));
         });
         Ready(page, () => Assert.StartsWith("dcrt_", Text(page, ".sx-dcr-token-plain")));
         await Press(page, ".sx-dialog-footer", "Close");
@@ -212,6 +223,10 @@ public sealed class RunnersPageTests : ModuleTestContext
         await page.FindAll(".sx-dcr-token-row").First(r => r.TextContent.Contains("old-ci")).QuerySelector("button")!.ClickAsync(new());
         Assert.Contains("Token old-ci can no longer register runners.", Text(page, ".sx-confirm-dialog"));
         await page.Find(".sx-confirm-dialog .sx-confirm").ClickAsync(new());
+        Ready(page, () => Assert.DoesNotContain("old-ci", TokenNames(page)));
+        await Change(page, ".sx-card-header input[role=switch]", true);
+        Ready(page, () => Assert.Contains("Revoked", page.FindAll(".sx-dcr-token-row").Single(r => r.TextContent.Contains("old-ci")).TextContent));
+        await Change(page, ".sx-card-header input[role=switch]", false);
         Ready(page, () => Assert.DoesNotContain("old-ci", TokenNames(page)));
     }
 
@@ -264,8 +279,11 @@ public sealed class RunnersPageTests : ModuleTestContext
         await ClickAsync(page, "Run Parallels VM runner provisioning");
         await Press(page, ".sx-dialog-footer", "Close");
         Assert.Empty(page.FindAll(Dialog));
-        await ClickAsync(page, "Run Parallels VM runner provisioning");
+        // A target's own button runs that target alone: the other one's VM is not allowed and would fail the run.
+        await Change(page, "input[aria-label=\"Targets to provision: mac-vm-runner-2\"]", true);
+        await Press(page, ".sx-dcr-provision-row:first-child", "Create runner");
         Assert.Contains("Provision the chosen VM runners now?", Text(page, Dialog));
+        Assert.False(page.Find("input[aria-label=\"Targets to provision: mac-vm-runner-2\"]").HasAttribute("checked"));
         await ClickAsync(page, "Confirm Parallels VM runner provisioning");
         Ready(page, () => Assert.Contains("Run: Succeeded", Text(page, ".sx-dcr-toolbar .sx-dcr-toolbar-end")));
 
