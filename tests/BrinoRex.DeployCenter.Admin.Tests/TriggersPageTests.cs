@@ -67,6 +67,7 @@ public sealed class TriggersPageTests : ModuleTestContext
         var page = Open();
 
         await BeginCreateAsync(page, "Field App", "Beta build");
+        Assert.Empty(page.FindAll("input[aria-label=\"Enabled\"]"));
         await TypeAsync(page, "HMAC secret", "a-long-enough-hmac-secret");
         await TypeAsync(page, "Description", "Tag pushed");
         await ClickAsync(page, "Save the trigger");
@@ -96,9 +97,11 @@ public sealed class TriggersPageTests : ModuleTestContext
         await ClickAsync(page, $"Edit trigger {SeededWebhook}");
         Assert.Equal("", page.Find("input[aria-label=\"HMAC secret\"]").GetAttribute("value"));
         await TypeAsync(page, "Description", "Push to the release branch");
+        await page.Find("input[aria-label=\"Enabled\"]").ChangeAsync(new ChangeEventArgs { Value = false });
         await ClickAsync(page, "Save the trigger");
 
         Settle(page, () => Assert.Contains("HMAC secret set", Row(page, "Push to the release branch")));
+        Assert.Contains("Disabled", Row(page, "Push to the release branch"));
         Assert.Empty(page.FindAll(".sx-dialog"));
     }
 
