@@ -353,11 +353,11 @@ public sealed class DeployCenterRunnersPageModel : SxPageModel
     [SxAgentState("Message of the last failed token revoke; null when none")]
     public string? TokensNoticeMessage { get; private set; }
 
-    /// <summary>Lists revoked tokens too, or not, and reloads.</summary>
-    public async Task SetShowRevokedTokens(bool show)
+    /// <summary>Lists revoked tokens too, or not; the loaded list already holds them.</summary>
+    public void SetShowRevokedTokens(bool show)
     {
         ShowRevokedTokens = show;
-        await ReloadTokensAsync().ConfigureAwait(false);
+        NotifyChanged();
     }
 
     /// <summary>Hides the tokens notice.</summary>
