@@ -261,7 +261,7 @@ public sealed class DeployCenterDeploymentsPageModel : SxPageModel
     /// </summary>
     [SxAgentState("Job keys that would run again on retry-failed-jobs (every non-succeeded job of the graph, in topological order)")]
     public IReadOnlyList<string> RetryFailedJobKeys =>
-        Details?.Jobs is not { } jobs
+        Details?.Jobs is not { } jobs || !IsMultiJobExecution
             ? []
             : [.. TopologicalJobs(jobs)
                 .Where(job => !job.Status.Equals("Succeeded", StringComparison.OrdinalIgnoreCase))
@@ -1409,7 +1409,15 @@ public sealed class DeployCenterDeploymentsPageModel : SxPageModel
 
         _pollCts = null;
         IsPolling = false;
-        cts.Cancel();
+        // The loop may have ended and disposed the source since it was read; nothing is left to
+        // cancel then.
+        try
+        {
+            cts.Cancel();
+        }
+        catch (ObjectDisposedException)
+        {
+        }
     }
 
     /// <summary>
@@ -1451,8 +1459,8 @@ public sealed class DeployCenterDeploymentsPageModel : SxPageModel
                 NotifyChanged();
             }
 
-            // The loop owns its token source and disposes it here; StopPolling only cancels it, so
-            // Cancel is never called on a disposed source by this class.
+            // The loop owns its token source and disposes it here; StopPolling only cancels it and
+            // ignores a source that this block has already disposed.
             cts.Dispose();
         }
     }

@@ -702,6 +702,11 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
             return;
         }
         var result = await ams.ListEnvironmentSecretsAsync(environmentId).ConfigureAwait(false);
+        // A late answer for an environment whose dialog was closed or replaced meanwhile is dropped.
+        if (SecretsEnvironmentId != environmentId)
+        {
+            return;
+        }
         // On failure SecretNames keeps its previous contents; right after OpenSecretsAsync that is
         // the empty array it set, so no names from another environment can show.
         if (result.Success && result.Value is not null)

@@ -471,6 +471,9 @@ public sealed class DeployCenterSettingsPageModel : SxPageModel
     public void CloseForm()
     {
         FormOpen = false;
+        // The edit target is dropped with the form, so a later update of the same channel loads it
+        // again through BeginEdit.
+        EditingId = null;
         // The secret buffer is cleared on every close, so a later form never sees an earlier
         // secret.
         FormSecret = "";

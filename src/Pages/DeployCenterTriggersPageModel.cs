@@ -26,6 +26,9 @@ public sealed class DeployCenterTriggersPageModel : SxPageModel
     private const string DefaultBaseUrl = "";
     private readonly Dictionary<Guid, string> _tokenTails;
     private readonly Dictionary<Guid, List<DeployCenterPipeline>> _pipelinesByProject;
+    // Lets one load run at a time, so a reload waits for the unawaited first load instead of
+    // filling the maps and rows beside it.
+    private readonly SemaphoreSlim _loadGate = new(1, 1);
     private string _projectFilter;
     private string _kindFilter;
     private string _formProjectId;
@@ -228,6 +231,7 @@ public sealed class DeployCenterTriggersPageModel : SxPageModel
     [SxAgentAction("Reload all pipeline triggers across projects (webhook targets are shown as a tail-4 token mask; full tokens are never readable)", Name = "load-triggers", Domain = Domain, ReadOnly = true)]
     public async Task LoadAsync()
     {
+        await _loadGate.WaitAsync().ConfigureAwait(false);
         Loading = true;
         Error = null;
         NotifyChanged();
@@ -295,6 +299,7 @@ public sealed class DeployCenterTriggersPageModel : SxPageModel
         }
         finally
         {
+            _loadGate.Release();
             Loading = false;
             NotifyChanged();
         }

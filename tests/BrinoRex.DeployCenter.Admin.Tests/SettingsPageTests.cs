@@ -154,7 +154,8 @@ public sealed class SettingsPageTests : ModuleTestContext
         model.FormKind = "Webhook";
         Assert.Equal("", model.FormConfigJson);
         model.FormConfigJson = storedConfig;
-        Assert.True(await model.UpdateChannelAsync(name: "Renamed"));
+        model.CloseForm();
+        Assert.True(await model.UpdateChannelAsync(SeededChannel, name: "Renamed"));
         Assert.True(await model.ToggleChannelAsync(SeededChannel));
         var channel = Assert.Single(model.Channels, c => c.Id == SeededChannel);
         Assert.Equal(("Renamed", "Email", false), (channel.Name, channel.Kind, channel.IsEnabled));
