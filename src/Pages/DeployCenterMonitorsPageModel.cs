@@ -219,6 +219,7 @@ public sealed class DeployCenterMonitorsPageModel : SxPageModel
     public void CloseForm()
     {
         FormOpen = false;
+        EditingId = null;
         ClearFieldErrors();
         NotifyChanged();
     }

@@ -197,6 +197,7 @@ public sealed class DeployCenterProjectsPageModel : SxPageModel
     public void CloseForm()
     {
         FormOpen = false;
+        EditingId = null;
         ClearFieldErrors();
         NotifyChanged();
     }

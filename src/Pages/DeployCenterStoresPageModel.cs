@@ -130,6 +130,7 @@ public sealed class DeployCenterStoresPageModel : SxPageModel
     public void CloseForm()
     {
         FormOpen = false;
+        EditingId = null;
         ClearFieldErrors();
         NotifyChanged();
     }

@@ -366,6 +366,7 @@ public sealed class DeployCenterTriggersPageModel : SxPageModel
     public void CloseForm()
     {
         FormOpen = false;
+        EditingId = null;
         FormSecret = "";
         ClearFieldErrors();
         NotifyChanged();

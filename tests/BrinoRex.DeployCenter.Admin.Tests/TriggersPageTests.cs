@@ -103,6 +103,15 @@ public sealed class TriggersPageTests : ModuleTestContext
         Settle(page, () => Assert.Contains("HMAC secret set", Row(page, "Push to the release branch")));
         Assert.Contains("Disabled", Row(page, "Push to the release branch"));
         Assert.Empty(page.FindAll(".sx-dialog"));
+
+        // An edit that was cancelled is not saved by a later update of the same trigger.
+        var model = ActivatorUtilities.CreateInstance<DeployCenterTriggersPageModel>(Services);
+        await model.LoadAsync();
+        Assert.True(model.BeginEdit(Guid.Parse(SeededWebhook)));
+        model.FormDescription = "Abandoned";
+        model.CloseForm();
+        Assert.True(await model.UpdateTriggerAsync(Guid.Parse(SeededWebhook), enabled: true));
+        Assert.Equal("Push to the release branch", Assert.Single(model.Triggers, t => t.Id == Guid.Parse(SeededWebhook)).Description);
     }
 
     [Fact]
