@@ -13,7 +13,7 @@ namespace BrinoRex.DeployCenter.Admin.Pages;
 
 public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components.LocalizedComponentBase
 {
-    private sealed partial class la
+    private sealed partial class EditorDialogs
     {
         /// <summary>
         /// Renders the delete-job confirmation: a prompt followed by a right-aligned row of
@@ -25,7 +25,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
         {
             builder.OpenComponent<SxTypography>(278);
             builder.AddComponentParameter(279, "Variant", TypographyVariant.Body1);
-            builder.AddAttribute(280, "ChildContent", new RenderFragment(dgy.aqt));
+            builder.AddAttribute(280, "ChildContent", new RenderFragment(page.BuildDeleteJobConfirmBody));
             builder.CloseComponent();
             builder.AddMarkupContent(282, "\n                                ");
             builder.OpenComponent<SxStack>(283);
@@ -44,20 +44,20 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
         {
             builder.OpenComponent<SxButton>(288);
             builder.AddComponentParameter(289, "Appearance", ButtonAppearance.Subtle);
-            // The callback is created against dgy, the page component, so the page re-renders
+            // The callback is created against the page component, so the page re-renders
             // after the click, not this nested class.
-            builder.AddComponentParameter(290, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(dgy, () => model.CancelDeleteJob()));
+            builder.AddComponentParameter(290, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(page, () => model.CancelDeleteJob()));
             builder.AddComponentParameter(291, "AgentLabel", "Cancel deleting the job");
-            builder.AddAttribute(292, "ChildContent", new RenderFragment(dgy.aqu));
+            builder.AddAttribute(292, "ChildContent", new RenderFragment(page.BuildDeleteJobCancelLabel));
             builder.CloseComponent();
             builder.AddMarkupContent(294, "\n                                    ");
             builder.OpenComponent<SxButton>(295);
             builder.AddComponentParameter(296, "Class", "dcpe-danger-btn");
             builder.AddComponentParameter(297, "IconStart", "trash");
             builder.AddComponentParameter(298, "Disabled", model.Saving);
-            builder.AddComponentParameter(299, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(dgy, () => model.ConfirmDeleteJob()));
+            builder.AddComponentParameter(299, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(page, () => model.ConfirmDeleteJob()));
             builder.AddComponentParameter(300, "AgentLabel", "Confirm removing the job and its steps from the graph");
-            builder.AddAttribute(301, "ChildContent", new RenderFragment(dgy.aqv));
+            builder.AddAttribute(301, "ChildContent", new RenderFragment(page.BuildDeleteJobConfirmLabel));
             builder.CloseComponent();
         }
 
@@ -88,7 +88,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
         {
             builder.OpenComponent<SxTypography>(314);
             builder.AddComponentParameter(315, "Variant", TypographyVariant.Body1);
-            builder.AddAttribute(316, "ChildContent", new RenderFragment(dgy.aqw));
+            builder.AddAttribute(316, "ChildContent", new RenderFragment(page.BuildDeleteStepConfirmBody));
             builder.CloseComponent();
             builder.AddMarkupContent(318, "\n                                ");
             builder.OpenComponent<SxStack>(319);
@@ -107,18 +107,18 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
         {
             builder.OpenComponent<SxButton>(324);
             builder.AddComponentParameter(325, "Appearance", ButtonAppearance.Subtle);
-            builder.AddComponentParameter(326, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(dgy, () => model.CancelDeleteStep()));
+            builder.AddComponentParameter(326, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(page, () => model.CancelDeleteStep()));
             builder.AddComponentParameter(327, "AgentLabel", "Cancel deleting the pipeline step");
-            builder.AddAttribute(328, "ChildContent", new RenderFragment(dgy.aqx));
+            builder.AddAttribute(328, "ChildContent", new RenderFragment(page.BuildDeleteStepCancelLabel));
             builder.CloseComponent();
             builder.AddMarkupContent(330, "\n                                    ");
             builder.OpenComponent<SxButton>(331);
             builder.AddComponentParameter(332, "Class", "dcpe-danger-btn");
             builder.AddComponentParameter(333, "IconStart", "trash");
             builder.AddComponentParameter(334, "Disabled", model.Saving);
-            builder.AddComponentParameter(335, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(dgy, async () => await model.ConfirmDeleteStepAsync()));
+            builder.AddComponentParameter(335, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(page, async () => await model.ConfirmDeleteStepAsync()));
             builder.AddComponentParameter(336, "AgentLabel", "Confirm deleting the pipeline step");
-            builder.AddAttribute(337, "ChildContent", new RenderFragment(dgy.aqy));
+            builder.AddAttribute(337, "ChildContent", new RenderFragment(page.BuildDeleteStepConfirmLabel));
             builder.CloseComponent();
         }
 
@@ -130,7 +130,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
         {
             if (!open)
             {
-                dgy.HandleKeepEditing(model);
+                page.HandleKeepEditing(model);
             }
         }
 
@@ -173,7 +173,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
                 builder.OpenComponent<SxTypography>(354);
                 builder.AddComponentParameter(355, "Variant", TypographyVariant.Body1);
                 builder.AddComponentParameter(356, "Class", "sx-dcp-unsaved-step");
-                builder.AddAttribute(357, "ChildContent", new RenderFragment(dgy.aqz));
+                builder.AddAttribute(357, "ChildContent", new RenderFragment(page.BuildUnsavedEditorBody));
                 builder.CloseComponent();
             }
             if (model.PendingLeave && model.GraphDirty)
@@ -181,7 +181,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
                 builder.OpenComponent<SxTypography>(359);
                 builder.AddComponentParameter(360, "Variant", TypographyVariant.Body1);
                 builder.AddComponentParameter(361, "Class", "sx-dcp-unsaved-graph");
-                builder.AddAttribute(362, "ChildContent", new RenderFragment(dgy.ara));
+                builder.AddAttribute(362, "ChildContent", new RenderFragment(page.BuildUnsavedGraphBody));
                 builder.CloseComponent();
             }
         }
@@ -195,17 +195,17 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
         {
             builder.OpenComponent<SxButton>(370);
             builder.AddComponentParameter(371, "Appearance", ButtonAppearance.Outline);
-            builder.AddComponentParameter(372, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(dgy, () => dgy.HandleDiscardPending(model)));
+            builder.AddComponentParameter(372, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(page, () => page.HandleDiscardPending(model)));
             builder.AddComponentParameter(373, "AgentLabel", "Discard the unsaved changes and continue");
-            builder.AddAttribute(374, "ChildContent", new RenderFragment(dgy.arb));
+            builder.AddAttribute(374, "ChildContent", new RenderFragment(page.BuildDiscardLabel));
             builder.CloseComponent();
             builder.AddMarkupContent(376, "\n                                    ");
             builder.OpenComponent<SxButton>(377);
             builder.AddComponentParameter(378, "Appearance", ButtonAppearance.Primary);
             builder.AddComponentParameter(379, "Importance", ButtonImportance.High);
-            builder.AddComponentParameter(380, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(dgy, () => dgy.HandleKeepEditing(model)));
+            builder.AddComponentParameter(380, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(page, () => page.HandleKeepEditing(model)));
             builder.AddComponentParameter(381, "AgentLabel", "Keep editing");
-            builder.AddAttribute(382, "ChildContent", new RenderFragment(dgy.arc));
+            builder.AddAttribute(382, "ChildContent", new RenderFragment(page.BuildKeepEditingLabel));
             builder.CloseComponent();
         }
 
@@ -244,14 +244,14 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
                 builder.OpenComponent<SxTypography>(395);
                 builder.AddComponentParameter(396, "Variant", TypographyVariant.Caption1);
                 builder.AddComponentParameter(397, "Style", "color: var(--sx-colorNeutralForeground3);");
-                builder.AddAttribute(398, "ChildContent", new RenderFragment(dgy.ard));
+                builder.AddAttribute(398, "ChildContent", new RenderFragment(page.BuildYamlImportHint));
                 builder.CloseComponent();
                 builder.AddMarkupContent(400, "\n                                    ");
                 builder.OpenComponent<SxTextArea>(401);
                 builder.AddComponentParameter(402, "Value", model.YamlImportText);
                 // A null value from the text area is stored as an empty string, so YamlImportText
                 // is never null.
-                builder.AddComponentParameter(403, "ValueChanged", EventCallback.Factory.Create<string>(dgy, (string v) => { model.YamlImportText = v ?? ""; }));
+                builder.AddComponentParameter(403, "ValueChanged", EventCallback.Factory.Create<string>(page, (string v) => { model.YamlImportText = v ?? ""; }));
                 // Immediate pushes every keystroke into the model, so the import action sees the
                 // current text even if the field never lost focus.
                 builder.AddComponentParameter(404, "Immediate", true);
@@ -260,8 +260,8 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
                 builder.AddComponentParameter(407, "Spellcheck", (bool?)false);
                 builder.AddComponentParameter(408, "Resize", TextAreaResize.Vertical);
                 builder.AddComponentParameter(409, "Class", "sx-dcp-yaml-editor");
-                builder.AddComponentParameter(410, "Placeholder", dgy.L["DeployCenterAdmin.PipelineEditor.Yaml.ImportPlaceholder"]);
-                builder.AddComponentParameter(411, "AriaLabel", dgy.L["DeployCenterAdmin.PipelineEditor.Yaml.ImportAria"]);
+                builder.AddComponentParameter(410, "Placeholder", page.L["DeployCenterAdmin.PipelineEditor.Yaml.ImportPlaceholder"]);
+                builder.AddComponentParameter(411, "AriaLabel", page.L["DeployCenterAdmin.PipelineEditor.Yaml.ImportAria"]);
                 builder.CloseComponent();
                 // The error bar only appears when the error list is non-empty. An empty list
                 // leaves no gap in the layout.
@@ -270,14 +270,14 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
                     builder.OpenComponent<SxMessageBar>(412);
                     builder.AddComponentParameter(413, "Intent", MessageIntent.Error);
                     builder.AddComponentParameter(414, "Class", "sx-dcp-yaml-errors");
-                    builder.AddAttribute(415, "ChildContent", new RenderFragment(dlk));
+                    builder.AddAttribute(415, "ChildContent", new RenderFragment(BuildYamlImportErrors));
                     builder.CloseComponent();
                 }
                 builder.OpenComponent<SxStack>(430);
                 builder.AddComponentParameter(431, "Orientation", StackOrientation.Horizontal);
                 builder.AddComponentParameter(432, "Gap", ControlSize.Medium);
                 builder.AddComponentParameter(433, "HorizontalAlignment", HorizontalAlignment.End);
-                builder.AddAttribute(434, "ChildContent", new RenderFragment(dlm));
+                builder.AddAttribute(434, "ChildContent", new RenderFragment(BuildYamlImportFooter));
                 builder.CloseComponent();
                 return;
             }
@@ -289,7 +289,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
                 builder.AddComponentParameter(452, "Orientation", StackOrientation.Horizontal);
                 builder.AddComponentParameter(453, "Gap", ControlSize.Small);
                 builder.AddComponentParameter(454, "VerticalAlignment", VerticalAlignment.Center);
-                builder.AddAttribute(455, "ChildContent", new RenderFragment(dgy.arh));
+                builder.AddAttribute(455, "ChildContent", new RenderFragment(page.BuildYamlExporting));
                 builder.CloseComponent();
                 return;
             }
@@ -303,14 +303,14 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
             builder.AddComponentParameter(468, "Spellcheck", (bool?)false);
             builder.AddComponentParameter(469, "Resize", TextAreaResize.Vertical);
             builder.AddComponentParameter(470, "Class", "sx-dcp-yaml-editor");
-            builder.AddComponentParameter(471, "AriaLabel", dgy.L["DeployCenterAdmin.PipelineEditor.Yaml.ExportAria"]);
+            builder.AddComponentParameter(471, "AriaLabel", page.L["DeployCenterAdmin.PipelineEditor.Yaml.ExportAria"]);
             builder.CloseComponent();
             builder.AddMarkupContent(472, "\n                                    ");
             builder.OpenComponent<SxStack>(473);
             builder.AddComponentParameter(474, "Orientation", StackOrientation.Horizontal);
             builder.AddComponentParameter(475, "Gap", ControlSize.Medium);
             builder.AddComponentParameter(476, "HorizontalAlignment", HorizontalAlignment.End);
-            builder.AddAttribute(477, "ChildContent", new RenderFragment(dlp));
+            builder.AddAttribute(477, "ChildContent", new RenderFragment(BuildYamlExportFooter));
             builder.CloseComponent();
         }
     }

@@ -20,19 +20,19 @@ public partial class DeployCenterPipelineEditorPage
     private static IReadOnlyList<string> InputFromJobOptions(DeployCenterPipelineEditorPageModel model, string fromJob)
         => model.ArtifactInputCandidates.Contains(fromJob) ? [.. model.ArtifactInputCandidates] : [fromJob, .. model.ArtifactInputCandidates];
 
-    private void aqt(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Jobs.DeleteConfirmBody"]);
-    private void aqu(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Cancel"]);
-    private void aqv(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Jobs.DeleteConfirm"]);
-    private void aqw(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Steps.DeleteConfirmBody"]);
-    private void aqx(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Cancel"]);
-    private void aqy(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Steps.DeleteConfirm"]);
-    private void aqz(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Editor.UnsavedBody"]);
-    private void ara(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Graph.UnsavedBody"]);
-    private void arb(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Editor.UnsavedDiscard"]);
-    private void arc(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Editor.UnsavedKeepEditing"]);
-    private void ard(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Yaml.ImportHint"]);
+    private void BuildDeleteJobConfirmBody(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Jobs.DeleteConfirmBody"]);
+    private void BuildDeleteJobCancelLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Cancel"]);
+    private void BuildDeleteJobConfirmLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Jobs.DeleteConfirm"]);
+    private void BuildDeleteStepConfirmBody(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Steps.DeleteConfirmBody"]);
+    private void BuildDeleteStepCancelLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Cancel"]);
+    private void BuildDeleteStepConfirmLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Steps.DeleteConfirm"]);
+    private void BuildUnsavedEditorBody(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Editor.UnsavedBody"]);
+    private void BuildUnsavedGraphBody(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Graph.UnsavedBody"]);
+    private void BuildDiscardLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Editor.UnsavedDiscard"]);
+    private void BuildKeepEditingLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Editor.UnsavedKeepEditing"]);
+    private void BuildYamlImportHint(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Yaml.ImportHint"]);
 
-    private void arh(RenderTreeBuilder b)
+    private void BuildYamlExporting(RenderTreeBuilder b)
     {
         b.OpenComponent<SxProgressRing>(0);
         b.AddComponentParameter(1, "Size", "ControlSize.Small");
@@ -41,13 +41,13 @@ public partial class DeployCenterPipelineEditorPage
     }
 
     /// <summary>The page and model the decompiled dialog bodies render with, and their YAML parts.</summary>
-    private sealed partial class la
+    private sealed partial class EditorDialogs
     {
-        internal DeployCenterPipelineEditorPage dgy = null!;
+        internal DeployCenterPipelineEditorPage page = null!;
         internal DeployCenterPipelineEditorPageModel model = null!;
 
-        private void dlk(RenderTreeBuilder b) => dgy.RenderYamlImportErrors(model)(b);
-        private void dlm(RenderTreeBuilder b) => dgy.YamlImportFooter(model)(b);
-        private void dlp(RenderTreeBuilder b) => dgy.YamlExportFooter(model)(b);
+        private void BuildYamlImportErrors(RenderTreeBuilder b) => page.RenderYamlImportErrors(model)(b);
+        private void BuildYamlImportFooter(RenderTreeBuilder b) => page.YamlImportFooter(model)(b);
+        private void BuildYamlExportFooter(RenderTreeBuilder b) => page.YamlExportFooter(model)(b);
     }
 }

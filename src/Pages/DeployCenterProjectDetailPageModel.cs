@@ -6,7 +6,6 @@ using BrinoRex.AI.Abstractions.Capabilities;
 using BrinoRex.Blazor;
 using BrinoRex.Blazor.Presentation;
 using BrinoRex.DeployCenter.Admin.Services;
-using SxDeployCenterApiClient = BrinoRex.DeployCenter.Admin.Services.DeployCenterAdminApiClient;
 
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
@@ -22,7 +21,7 @@ namespace BrinoRex.DeployCenter.Admin.Pages;
 [SxAgentObject("Deploy Center Project Detail", Name = "deployCenterProjectDetail", Description = "Deployment project detail admin page object (environments, secrets, pipelines).")]
 public sealed class DeployCenterProjectDetailPageModel : SxPageModel
 {
-    private readonly SxDeployCenterApiClient ams;
+    private readonly DeployCenterAdminApiClient _apiClient;
 
     /// <summary>The Deploy Center admin domain the page actions are declared against.</summary>
     private const string Domain = "deploycenter-admin";
@@ -35,9 +34,9 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
 
     private string _activeTab;
 
-    public DeployCenterProjectDetailPageModel(SxDeployCenterApiClient apiClient)
+    public DeployCenterProjectDetailPageModel(DeployCenterAdminApiClient apiClient)
     {
-        ams = apiClient;
+        _apiClient = apiClient;
         Environments = [];
         Pipelines = [];
         _activeTab = EnvironmentsTab;
@@ -211,7 +210,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
             // for the created id, the list is reloaded instead. Both texts are trimmed, so
             // surrounding whitespace never reaches the engine.
             var environment = new DeployCenterEnvironment(Guid.Empty, ProjectId, EnvName!.Trim(), EnvKey!.Trim(), NormalizedSettingsJson());
-            var result = await ams.CreateEnvironmentAsync(ProjectId, environment).ConfigureAwait(false);
+            var result = await _apiClient.CreateEnvironmentAsync(ProjectId, environment).ConfigureAwait(false);
             if (!result.Success)
             {
                 // Field validation errors from the server land on the form fields and leave the
@@ -268,7 +267,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
             // The full environment is sent, not just changed fields; keep the override step above
             // so omitted values carry the current ones.
             var environment = new DeployCenterEnvironment(environmentId, ProjectId, EnvName!.Trim(), EnvKey!.Trim(), NormalizedSettingsJson());
-            var result = await ams.UpdateEnvironmentAsync(ProjectId, environmentId, environment).ConfigureAwait(false);
+            var result = await _apiClient.UpdateEnvironmentAsync(ProjectId, environmentId, environment).ConfigureAwait(false);
             if (!result.Success)
             {
                 ApplyEnvServerErrors(result.Error, result.StatusCode);
@@ -300,7 +299,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
             // No local check that a pipeline targets this environment; the engine's rejection
             // message reaches the operator through Error. Pipelines are not reloaded afterwards
             // because a deletable environment has none targeting it.
-            var result = await ams.DeleteEnvironmentAsync(ProjectId, environmentId).ConfigureAwait(false);
+            var result = await _apiClient.DeleteEnvironmentAsync(ProjectId, environmentId).ConfigureAwait(false);
             if (!result.Success)
             {
                 Error = DeployCenterApiErrors.ToMessage(result.Error, result.StatusCode);
@@ -412,7 +411,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
         NotifyChanged();
         try
         {
-            var result = await ams.SetEnvironmentSecretAsync(environmentId, trimmedName, SecretValue!).ConfigureAwait(false);
+            var result = await _apiClient.SetEnvironmentSecretAsync(environmentId, trimmedName, SecretValue!).ConfigureAwait(false);
             if (!result.Success)
             {
                 SecretError = DeployCenterApiErrors.ToMessage(result.Error, result.StatusCode);
@@ -449,7 +448,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
         {
             // The name is sent as given, without trimming or format checks; the engine decides
             // whether it exists.
-            var result = await ams.DeleteEnvironmentSecretAsync(environmentId, name).ConfigureAwait(false);
+            var result = await _apiClient.DeleteEnvironmentSecretAsync(environmentId, name).ConfigureAwait(false);
             if (!result.Success)
             {
                 SecretError = DeployCenterApiErrors.ToMessage(result.Error, result.StatusCode);
@@ -556,7 +555,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
             // The target Value is safe here only because validation above proved it is non-null
             // and present in the loaded environments.
             var pipeline = new DeployCenterPipeline(Guid.Empty, ProjectId, PipelineName!.Trim(), PipelineKey!.Trim(), PipelineTargetEnvironmentId!.Value, PipelineEnabled);
-            var result = await ams.CreatePipelineAsync(ProjectId, pipeline).ConfigureAwait(false);
+            var result = await _apiClient.CreatePipelineAsync(ProjectId, pipeline).ConfigureAwait(false);
             if (!result.Success)
             {
                 var fieldErrors = DeployCenterApiErrors.ParseValidationErrors(result.Error);
@@ -598,7 +597,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
         NotifyChanged();
         try
         {
-            var result = await ams.DeletePipelineAsync(ProjectId, pipelineId).ConfigureAwait(false);
+            var result = await _apiClient.DeletePipelineAsync(ProjectId, pipelineId).ConfigureAwait(false);
             if (!result.Success)
             {
                 Error = DeployCenterApiErrors.ToMessage(result.Error, result.StatusCode);
@@ -635,7 +634,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
         NotifyChanged();
         try
         {
-            var result = await ams.GetProjectAsync(ProjectId).ConfigureAwait(false);
+            var result = await _apiClient.GetProjectAsync(ProjectId).ConfigureAwait(false);
             // On failure Project is cleared and the environment and pipeline lists keep whatever
             // they held before; only a 404 switches to the not-found state, and any other status
             // fills Error instead.
@@ -667,7 +666,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
 
     private async Task ReloadEnvironmentsAsync()
     {
-        var result = await ams.ListEnvironmentsAsync(ProjectId).ConfigureAwait(false);
+        var result = await _apiClient.ListEnvironmentsAsync(ProjectId).ConfigureAwait(false);
         // A failed or empty reload keeps the previous list rather than clearing it, so the page
         // keeps showing the last known environments next to the error.
         if (result.Success && result.Value is not null)
@@ -684,7 +683,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
 
     private async Task ReloadPipelinesAsync()
     {
-        var result = await ams.ListPipelinesAsync(ProjectId).ConfigureAwait(false);
+        var result = await _apiClient.ListPipelinesAsync(ProjectId).ConfigureAwait(false);
         if (result.Success && result.Value is not null)
         {
             Pipelines = result.Value;
@@ -701,7 +700,7 @@ public sealed class DeployCenterProjectDetailPageModel : SxPageModel
         {
             return;
         }
-        var result = await ams.ListEnvironmentSecretsAsync(environmentId).ConfigureAwait(false);
+        var result = await _apiClient.ListEnvironmentSecretsAsync(environmentId).ConfigureAwait(false);
         // A late answer for an environment whose dialog was closed or replaced meanwhile is dropped.
         if (SecretsEnvironmentId != environmentId)
         {

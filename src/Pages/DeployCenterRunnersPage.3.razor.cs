@@ -14,33 +14,33 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
     private DeployCenterRunnersPageModel model = null!;
 
-    private sealed partial class mn
+    private sealed partial class PageRenderScope
     {
-        internal void ejt(RenderTreeBuilder builder)
+        internal void BuildTabs(RenderTreeBuilder builder)
         {
             builder.OpenComponent<SxTabPanel>(25);
             builder.AddComponentParameter(26, "Id", "runners");
-            builder.AddComponentParameter(27, "Label", (string)ego.L["DeployCenterAdmin.Runners.Tabs.Runners"]);
+            builder.AddComponentParameter(27, "Label", (string)page.L["DeployCenterAdmin.Runners.Tabs.Runners"]);
             builder.AddComponentParameter(28, "Icon", "microchip");
             // The fragment is created once and cached in the field, so later renders pass the same
             // delegate instance instead of allocating a new one each time.
-            builder.AddAttribute(29, "ChildContent", egy ??= new RenderFragment(BuildRunnersTab));
+            builder.AddAttribute(29, "ChildContent", runnersTab ??= new RenderFragment(BuildRunnersTab));
             builder.CloseComponent();
             builder.AddMarkupContent(217, "\n\n                            ");
 
             builder.OpenComponent<SxTabPanel>(218);
             builder.AddComponentParameter(219, "Id", "tokens");
-            builder.AddComponentParameter(220, "Label", (string)ego.L["DeployCenterAdmin.Runners.Tabs.Tokens"]);
+            builder.AddComponentParameter(220, "Label", (string)page.L["DeployCenterAdmin.Runners.Tabs.Tokens"]);
             builder.AddComponentParameter(221, "Icon", "key");
-            builder.AddAttribute(222, "ChildContent", ehh ??= new RenderFragment(ekd));
+            builder.AddAttribute(222, "ChildContent", tokensPanel ??= new RenderFragment(BuildTokensPanel));
             builder.CloseComponent();
             builder.AddMarkupContent(365, "\n\n                            ");
 
             builder.OpenComponent<SxTabPanel>(366);
             builder.AddComponentParameter(367, "Id", "provisioning");
-            builder.AddComponentParameter(368, "Label", (string)ego.L["DeployCenterAdmin.Runners.Tabs.Provisioning"]);
+            builder.AddComponentParameter(368, "Label", (string)page.L["DeployCenterAdmin.Runners.Tabs.Provisioning"]);
             builder.AddComponentParameter(369, "Icon", "server");
-            builder.AddAttribute(370, "ChildContent", eht ??= new RenderFragment(ekm));
+            builder.AddAttribute(370, "ChildContent", secondPanel ??= new RenderFragment(BuildSecondPanel));
             builder.CloseComponent();
         }
 
@@ -50,7 +50,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             builder.AddComponentParameter(31, "Orientation", StackOrientation.Vertical);
             builder.AddComponentParameter(32, "Gap", ControlSize.Large);
             builder.AddComponentParameter(33, "HorizontalAlignment", HorizontalAlignment.Stretch);
-            builder.AddAttribute(34, "ChildContent", egx ??= new RenderFragment(BuildRunnersTabContent));
+            builder.AddAttribute(34, "ChildContent", runnersTabContent ??= new RenderFragment(BuildRunnersTabContent));
             builder.CloseComponent();
         }
 
@@ -59,13 +59,13 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             builder.OpenElement(35, "div");
             builder.AddAttribute(36, "class", "sx-dcr-toolbar");
             builder.AddAttribute(37, "role", "toolbar");
-            builder.AddAttribute(38, "aria-label", (string)ego.L["DeployCenterAdmin.Runners.Tabs.Runners"]);
+            builder.AddAttribute(38, "aria-label", (string)page.L["DeployCenterAdmin.Runners.Tabs.Runners"]);
 
             builder.OpenElement(39, "span");
             builder.AddAttribute(40, "class", "sx-dcr-summary");
             // The summary resource takes two arguments, the number of runners online and the total
             // number of runners, e.g. 3 of 5 online.
-            builder.AddContent(41, (string)ego.L["DeployCenterAdmin.Runners.Summary", model.OnlineCount, model.Runners.Count]);
+            builder.AddContent(41, (string)page.L["DeployCenterAdmin.Runners.Summary", model.OnlineCount, model.Runners.Count]);
             builder.CloseElement();
             builder.AddMarkupContent(42, "\n                                        ");
 
@@ -86,9 +86,9 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             // before the first finishes.
             builder.AddComponentParameter(50, "Disabled", model.Loading);
             builder.AddComponentParameter(51, "OnClick",
-                EventCallback.Factory.Create<MouseEventArgs>(ego, egq ??= new Func<Task>(ReloadAsync)));
+                EventCallback.Factory.Create<MouseEventArgs>(page, reloadHandler ??= new Func<Task>(ReloadAsync)));
             builder.AddComponentParameter(52, "AgentLabel", "Reload the runner and registration token lists");
-            builder.AddAttribute(53, "ChildContent", new RenderFragment(ego.auf));
+            builder.AddAttribute(53, "ChildContent", new RenderFragment(page.BuildRefreshLabel));
             builder.CloseComponent();
             builder.CloseElement();
             builder.CloseElement();
@@ -99,7 +99,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             {
                 builder.OpenComponent<SxMessageBar>(55);
                 builder.AddComponentParameter(56, "Intent", MessageIntent.Error);
-                builder.AddAttribute(57, "ChildContent", egr ??= new RenderFragment(BuildError));
+                builder.AddAttribute(57, "ChildContent", errorContent ??= new RenderFragment(BuildError));
                 builder.CloseComponent();
             }
 
@@ -110,8 +110,8 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 builder.OpenComponent<SxMessageBar>(59);
                 builder.AddComponentParameter(60, "Intent", MessageIntent.Warning);
                 builder.AddComponentParameter(61, "OnDismiss",
-                    EventCallback.Factory.Create(ego, egs ??= new Action(DismissRunnerMissing)));
-                builder.AddAttribute(62, "ChildContent", new RenderFragment(ego.aug));
+                    EventCallback.Factory.Create(page, dismissRunnerMissingHandler ??= new Action(DismissRunnerMissing)));
+                builder.AddAttribute(62, "ChildContent", new RenderFragment(page.BuildRunnerMissingLabel));
                 builder.CloseComponent();
             }
 
@@ -125,7 +125,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 builder.AddComponentParameter(66, "Gap", ControlSize.Small);
                 builder.AddComponentParameter(67, "HorizontalAlignment", HorizontalAlignment.Center);
                 builder.AddComponentParameter(68, "Style", "padding: var(--sx-spacing-xl);");
-                builder.AddAttribute(69, "ChildContent", mm.efm ??= new RenderFragment(mm.efl.ega));
+                builder.AddAttribute(69, "ChildContent", Lambdas.progressRingFragment ??= new RenderFragment(Lambdas.Instance.BuildProgressRing));
                 builder.CloseComponent();
                 // Returning here ends the tab content, so the empty state and the runner table are
                 // never drawn together with the loading spinner.
@@ -138,7 +138,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             {
                 builder.OpenComponent<SxCard>(71);
                 builder.AddComponentParameter(72, "Flat", true);
-                builder.AddAttribute(73, "ChildContent", egv ??= new RenderFragment(BuildEmptyState));
+                builder.AddAttribute(73, "ChildContent", emptyState ??= new RenderFragment(BuildEmptyState));
                 builder.CloseComponent();
                 return;
             }
@@ -148,7 +148,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             builder.OpenComponent<SxCard>(96);
             builder.AddComponentParameter(97, "Flat", true);
             builder.AddComponentParameter(98, "NoPadding", true);
-            builder.AddAttribute(99, "ChildContent", egw ??= new RenderFragment(ekc));
+            builder.AddAttribute(99, "ChildContent", runnersGrid ??= new RenderFragment(BuildRunnersGrid));
             builder.CloseComponent();
         }
 
@@ -174,7 +174,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             builder.AddComponentParameter(76, "Gap", ControlSize.Small);
             builder.AddComponentParameter(77, "HorizontalAlignment", HorizontalAlignment.Center);
             builder.AddComponentParameter(78, "Style", "padding: var(--sx-spacing-xl);");
-            builder.AddAttribute(79, "ChildContent", egu ??= new RenderFragment(BuildEmptyStateContent));
+            builder.AddAttribute(79, "ChildContent", emptyStateContent ??= new RenderFragment(BuildEmptyStateContent));
             builder.CloseComponent();
         }
 
@@ -188,7 +188,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
             builder.OpenComponent<SxTypography>(84);
             builder.AddComponentParameter(85, "Variant", TypographyVariant.Body);
-            builder.AddAttribute(86, "ChildContent", new RenderFragment(ego.auh));
+            builder.AddAttribute(86, "ChildContent", new RenderFragment(page.BuildEmptyLabel));
             builder.CloseComponent();
             builder.AddMarkupContent(88, "\n                                                ");
 
@@ -196,9 +196,9 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             builder.AddComponentParameter(90, "Importance", ButtonImportance.Secondary);
             builder.AddComponentParameter(91, "IconStart", "key");
             builder.AddComponentParameter(92, "OnClick",
-                EventCallback.Factory.Create<MouseEventArgs>(ego, egt ??= new Action(ShowTokensTab)));
+                EventCallback.Factory.Create<MouseEventArgs>(page, showTokensTabHandler ??= new Action(ShowTokensTab)));
             builder.AddComponentParameter(93, "AgentLabel", "Switch to the registration tokens tab");
-            builder.AddAttribute(94, "ChildContent", new RenderFragment(ego.aui));
+            builder.AddAttribute(94, "ChildContent", new RenderFragment(page.BuildTokensTabLabel));
             builder.CloseComponent();
         }
 

@@ -6,8 +6,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
 /// <summary>
-/// Joins the older render code of the runners page to the live page: its short generated names
-/// forward to their readable twins, and the few members it calls that stood nowhere.
+/// Joins the older render code of the runners page to the live page: the few members it calls
+/// that stood nowhere.
 /// </summary>
 public partial class DeployCenterRunnersPage
 {
@@ -43,17 +43,12 @@ public partial class DeployCenterRunnersPage
     private static int NormalizeBuildMaxCpu(int vmCpuCount, string? value)
         => int.TryParse(value, out var cpus) ? Math.Clamp(cpus, 0, vmCpuCount) : 0;
 
-    private void aup(RenderTreeBuilder builder) => BuildSaveTopologyLabel(builder);
-    private void auq(RenderTreeBuilder builder) => BuildRunTargetsLabel(builder);
-    private void aus(RenderTreeBuilder builder) => BuildPlanLabel(builder);
-    private void auu(RenderTreeBuilder builder) => BuildRunLabel(builder);
-    private void aut() => RequestProvisioning();
-    private void auf(RenderTreeBuilder builder) => builder.AddContent(54, L["DeployCenterAdmin.Runners.Refresh"]);
-    private void aug(RenderTreeBuilder builder) => builder.AddContent(63, L["DeployCenterAdmin.Runners.RunnerMissing"]);
-    private void auh(RenderTreeBuilder builder) => builder.AddContent(87, L["DeployCenterAdmin.Runners.Empty"]);
-    private void aui(RenderTreeBuilder builder) => builder.AddContent(95, L["DeployCenterAdmin.Runners.Tabs.Tokens"]);
+    private void BuildRefreshLabel(RenderTreeBuilder builder) => builder.AddContent(54, L["DeployCenterAdmin.Runners.Refresh"]);
+    private void BuildRunnerMissingLabel(RenderTreeBuilder builder) => builder.AddContent(63, L["DeployCenterAdmin.Runners.RunnerMissing"]);
+    private void BuildEmptyLabel(RenderTreeBuilder builder) => builder.AddContent(87, L["DeployCenterAdmin.Runners.Empty"]);
+    private void BuildTokensTabLabel(RenderTreeBuilder builder) => builder.AddContent(95, L["DeployCenterAdmin.Runners.Tabs.Tokens"]);
 
-    private RenderFragment SecondPanelContent(DeployCenterRunnersPageModel m) => builder => new mn { model = m, ego = this }.ekn(builder);
+    private RenderFragment SecondPanelContent(DeployCenterRunnersPageModel m) => builder => new PageRenderScope { model = m, page = this }.BuildProvisioningTab(builder);
 
     /// <summary>The older tokens panel's list; it never renders (the live page lists the tokens).</summary>
     private RenderFragment TokenList(DeployCenterRunnersPageModel model) => _ => { };
@@ -67,51 +62,31 @@ public partial class DeployCenterRunnersPage
 
     private sealed partial class PageRenderScope
     {
-        internal void BuildPageBoxContent(RenderTreeBuilder builder) => new mn { model = model, ego = page }.ejt(builder);
-    }
+        internal void BuildPageBoxContent(RenderTreeBuilder builder) => BuildTabs(builder);
 
-    private sealed partial class mn
-    {
-        internal DeployCenterRunnersPageModel model = null!;
-        internal DeployCenterRunnersPage ego = null!;
-        internal Func<Task>? egq, ehk, ehq;
-        internal RenderFragment? egr, egu, egv, egw, egx, egy, ehh, ehp, ehr, eht;
-        internal Action? egs, egt;
-        internal Action<string>? ehi, ehl, ehm;
-        internal Action<IEnumerable<string>>? ehj, ehn;
+        internal Func<Task>? reloadHandler, saveTopologyHandler, buildPlanHandler;
+        internal RenderFragment? errorContent, emptyStateContent, emptyState, runnersGrid, runnersTabContent, runnersTab, tokensPanel, provisioningContent, provisioningFooter, secondPanel;
+        internal Action? dismissRunnerMissingHandler, showTokensTabHandler;
+        internal Action<string>? remoteProvisionerNameHandler, engineBaseUrlHandler, hostBaseUrlHandler;
+        internal Action<IEnumerable<string>>? allowedVmNamesHandler, runTargetNamesHandler;
 
-        internal void ekc(RenderTreeBuilder builder) => ego.RunnersGrid(model)(builder);
-        internal void ekd(RenderTreeBuilder builder) => ego.TokensPanel(model)(builder);
-        internal void ekm(RenderTreeBuilder builder) => ego.SecondPanel(model)(builder);
-        internal void eku(RenderTreeBuilder builder) => ego.ProvisioningContent(model)(builder);
-        internal Task ekw() => ego.BuildProvisioningPlanAsync();
-        internal void ekx(RenderTreeBuilder builder) => ego.ProvisioningFooter()(builder);
+        internal void BuildRunnersGrid(RenderTreeBuilder builder) => page.RunnersGrid(model)(builder);
+        internal void BuildTokensPanel(RenderTreeBuilder builder) => page.TokensPanel(model)(builder);
+        internal void BuildSecondPanel(RenderTreeBuilder builder) => page.SecondPanel(model)(builder);
+        internal void BuildProvisioningContent(RenderTreeBuilder builder) => page.ProvisioningContent(model)(builder);
+        internal Task BuildProvisioningPlanAsync() => page.BuildProvisioningPlanAsync();
+        internal void BuildProvisioningFooter(RenderTreeBuilder builder) => page.ProvisioningFooter()(builder);
 
         /// <summary>The plan and result one render of the provisioning view shows.</summary>
-        internal sealed class mq
+        internal sealed class ProvisioningDetails
         {
-            internal mn emz = null!;
+            internal PageRenderScope scope = null!;
             internal DeployCenterRunnerProvisioningPlan? plan;
             internal DeployCenterRunnerProvisioningRunResult? result;
 
-            internal void enb(RenderTreeBuilder builder) => emz.ego.RenderProvisioningPlan(plan!)(builder);
-            internal void ene(RenderTreeBuilder builder) => emz.ego.RenderProvisioningTokenTails(result!)(builder);
-            internal void enf(RenderTreeBuilder builder) => emz.ego.RenderProvisioningResult(result!)(builder);
+            internal void BuildPlan(RenderTreeBuilder builder) => scope.page.RenderProvisioningPlan(plan!)(builder);
+            internal void BuildTokenTails(RenderTreeBuilder builder) => scope.page.RenderProvisioningTokenTails(result!)(builder);
+            internal void BuildResult(RenderTreeBuilder builder) => scope.page.RenderProvisioningResult(result!)(builder);
         }
-    }
-
-    private sealed class mm
-    {
-        internal static readonly mm efl = new();
-        internal static RenderFragment? efm;
-
-        internal void ega(RenderTreeBuilder builder) => Lambdas.Instance.BuildProgressRing(builder);
-        internal string egb(DeployCenterRunnerProvisioningTarget target) => Lambdas.Instance.SelectVmName(target);
-        internal bool egc(string name) => Lambdas.Instance.IsNotEmpty(name);
-        internal string egd(DeployCenterRunnerProvisioningTarget target) => Lambdas.Instance.SelectRunnerName(target);
-        internal bool ege(string name) => Lambdas.Instance.IsNotBlank(name);
-        internal string egf(string name) => Lambdas.Instance.SelectName(name);
-        internal string egg(string name) => Lambdas.Instance.SelectDisplayName(name);
-        internal bool egi(DeployCenterRunnerProvisioningTargetResult target) => Lambdas.Instance.IsOnline(target);
     }
 }
