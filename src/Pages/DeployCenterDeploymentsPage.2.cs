@@ -24,7 +24,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
         // Keeps the flag in step when the dialog closes itself, so the next render doesn't reopen
         // it; the receiver 'this' makes this page re-render after the change.
         dialog.AddComponentParameter(2, "OpenChanged", EventCallback.Factory.Create<bool>(this, open => _confirmBatchArchive = open));
-        dialog.AddComponentParameter(3, "Title", (string)L["DeployCenterAdmin.Deployments.BatchArchive.Title"]);
+        dialog.AddComponentParameter(3, "Title", L["DeployCenterAdmin.Deployments.BatchArchive.Title"]);
         dialog.AddComponentParameter(4, "ChildContent", (RenderFragment)(body =>
         {
             body.OpenComponent<SxStack>(0);

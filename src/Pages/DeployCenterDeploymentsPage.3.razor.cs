@@ -50,7 +50,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                 Navigation.NavigateTo(BasePath);
             }));
             __builder.AddComponentParameter(478, "AgentLabel", "Back to the deployments list");
-            __builder.AddComponentParameter(479, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.Back"]);
+            __builder.AddComponentParameter(479, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.Back"]);
             __builder.AddAttribute(480, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder3)
             {
                 __builder3.AddContent(481, L["DeployCenterAdmin.Deployments.Detail.Back"]);
@@ -64,18 +64,18 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
             {
                 __builder.OpenComponent<SxAlert>(501);
                 __builder.AddComponentParameter(502, "Severity", AlertSeverity.Warning);
-                __builder.AddComponentParameter(503, "Title", (string)L["DeployCenterAdmin.Deployments.Detail.VersionNotFound.Title"]);
+                __builder.AddComponentParameter(503, "Title", L["DeployCenterAdmin.Deployments.Detail.VersionNotFound.Title"]);
                 __builder.AddComponentParameter(504, "Class", "sx-dcd-alert");
-                __builder.AddComponentParameter(505, "Message", (string)L["DeployCenterAdmin.Deployments.Detail.VersionNotFound"]);
+                __builder.AddComponentParameter(505, "Message", L["DeployCenterAdmin.Deployments.Detail.VersionNotFound"]);
                 __builder.CloseComponent();
             }
             if (model.SelectedPreservedVersionNotFound)
             {
                 __builder.OpenComponent<SxAlert>(506);
                 __builder.AddComponentParameter(507, "Severity", AlertSeverity.Warning);
-                __builder.AddComponentParameter(508, "Title", (string)L["DeployCenterAdmin.Deployments.Detail.PreservedVersionNotFound.Title"]);
+                __builder.AddComponentParameter(508, "Title", L["DeployCenterAdmin.Deployments.Detail.PreservedVersionNotFound.Title"]);
                 __builder.AddComponentParameter(509, "Class", "sx-dcd-alert");
-                __builder.AddComponentParameter(510, "Message", (string)L["DeployCenterAdmin.Deployments.Detail.PreservedVersionNotFound"]);
+                __builder.AddComponentParameter(510, "Message", L["DeployCenterAdmin.Deployments.Detail.PreservedVersionNotFound"]);
                 __builder.CloseComponent();
             }
             // The approval panel is shown only while the model reports that this run can be
@@ -91,7 +91,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                 {
                     _confirmCancel = true;
                 }));
-                __builder.AddComponentParameter(643, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.Cancel"]);
+                __builder.AddComponentParameter(643, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.Cancel"]);
                 __builder.AddAttribute(645, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder3)
                 {
                     __builder3.AddContent(646, L["DeployCenterAdmin.Deployments.Detail.Cancel"]);
@@ -107,7 +107,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                     _confirmRetry = true;
                 }));
                 __builder.AddComponentParameter(653, "AgentLabel", "Retry this execution");
-                __builder.AddComponentParameter(654, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.Retry"]);
+                __builder.AddComponentParameter(654, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.Retry"]);
                 __builder.AddAttribute(655, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder3)
                 {
                     __builder3.AddContent(656, L["DeployCenterAdmin.Deployments.Detail.Retry"]);
@@ -121,7 +121,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                 {
                     OpenRetryFromStepDialog(details);
                 }));
-                __builder.AddComponentParameter(662, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.RetryFromStep"]);
+                __builder.AddComponentParameter(662, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.RetryFromStep"]);
                 __builder.AddAttribute(664, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder3)
                 {
                     __builder3.AddContent(665, L["DeployCenterAdmin.Deployments.Detail.RetryFromStep"]);
@@ -139,7 +139,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                     _confirmRetryFailedJobs = true;
                 }));
                 __builder.AddComponentParameter(671, "AgentLabel", "Retry failed jobs of this execution");
-                __builder.AddComponentParameter(672, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.RetryFailedJobs"]);
+                __builder.AddComponentParameter(672, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.RetryFailedJobs"]);
                 __builder.AddAttribute(673, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder3)
                 {
                     __builder3.AddContent(674, L["DeployCenterAdmin.Deployments.Detail.RetryFailedJobs"]);
@@ -156,7 +156,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                 // component once the archive state has changed, not just when the click starts.
                 __builder.AddComponentParameter(678, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await model.UnarchiveSelectedAsync()));
                 __builder.AddComponentParameter(679, "AgentLabel", "Restore this execution to your list");
-                __builder.AddComponentParameter(680, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.Unarchive"]);
+                __builder.AddComponentParameter(680, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.Unarchive"]);
                 __builder.AddAttribute(681, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder3)
                 {
                     __builder3.AddContent(682, L["DeployCenterAdmin.Deployments.Detail.Unarchive"]);
@@ -168,7 +168,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                 __builder.OpenComponent<SxButton>(685);
                 __builder.AddComponentParameter(686, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await model.ArchiveSelectedAsync()));
                 __builder.AddComponentParameter(687, "AgentLabel", "Hide this execution from your default list");
-                __builder.AddComponentParameter(688, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.Archive"]);
+                __builder.AddComponentParameter(688, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.Archive"]);
                 __builder.AddAttribute(689, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder3)
                 {
                     __builder3.AddContent(690, L["DeployCenterAdmin.Deployments.Detail.Archive"]);
@@ -283,8 +283,8 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                     // the latest text.
                     __builder4.AddComponentParameter(607, "Immediate", true);
                     __builder4.AddComponentParameter(608, "Rows", 2);
-                    __builder4.AddComponentParameter(609, "Placeholder", (string)L["DeployCenterAdmin.Deployments.Detail.Approval.Comment"]);
-                    __builder4.AddComponentParameter(610, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.Approval.Comment"]);
+                    __builder4.AddComponentParameter(609, "Placeholder", L["DeployCenterAdmin.Deployments.Detail.Approval.Comment"]);
+                    __builder4.AddComponentParameter(610, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.Approval.Comment"]);
                     __builder4.CloseComponent();
                     __builder4.AddMarkupContent(611, "\n                        ");
                     __builder4.OpenComponent<SxStack>(612);
@@ -308,7 +308,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                             _confirmApprove = true;
                         }));
                         __builder5.AddComponentParameter(622, "AgentLabel", "Approve this deployment execution");
-                        __builder5.AddComponentParameter(623, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.Approval.Approve"]);
+                        __builder5.AddComponentParameter(623, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.Approval.Approve"]);
                         __builder5.AddAttribute(624, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder6)
                         {
                             __builder6.AddContent(625, L["DeployCenterAdmin.Deployments.Detail.Approval.Approve"]);
@@ -324,7 +324,7 @@ public partial class DeployCenterDeploymentsPage : LocalizedComponentBase
                             _confirmReject = true;
                         }));
                         __builder5.AddComponentParameter(632, "AgentLabel", "Reject this deployment execution");
-                        __builder5.AddComponentParameter(633, "AriaLabel", (string)L["DeployCenterAdmin.Deployments.Detail.Approval.Reject"]);
+                        __builder5.AddComponentParameter(633, "AriaLabel", L["DeployCenterAdmin.Deployments.Detail.Approval.Reject"]);
                         __builder5.AddAttribute(634, "ChildContent", (RenderFragment)delegate(RenderTreeBuilder __builder6)
                         {
                             __builder6.AddContent(635, L["DeployCenterAdmin.Deployments.Detail.Approval.Reject"]);

@@ -81,7 +81,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
  builder.AddComponentParameter(47, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => model.ToggleGraphPreview()));
  // The label names the action the button performs, so it reads Expand while collapsed and Collapse
  // while expanded, matching the chevron icon.
- builder.AddComponentParameter(48, "AriaLabel", (string)(model.GraphPreviewCollapsed ? L["DeployCenterAdmin.PipelineEditor.Graph.Expand"] : L["DeployCenterAdmin.PipelineEditor.Graph.Collapse"]));
+ builder.AddComponentParameter(48, "AriaLabel", model.GraphPreviewCollapsed ? L["DeployCenterAdmin.PipelineEditor.Graph.Expand"] : L["DeployCenterAdmin.PipelineEditor.Graph.Collapse"]);
  builder.AddComponentParameter(49, "AgentLabel", "Toggle the dependency-graph preview band");
  builder.CloseComponent();
 
@@ -137,7 +137,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
  // The graph reports a new link as a pair of job keys; the model decides whether to accept it, and
  // a refused edge would surface through EdgeNotice above.
  builder.AddComponentParameter(66, "OnEdgeAdded", EventCallback.Factory.Create<(string, string)>(this, e => model.TryAddDependencyEdge(e.Item1, e.Item2)));
- builder.AddComponentParameter(67, "AriaLabel", (string)L["DeployCenterAdmin.PipelineEditor.Graph.Title"]);
+ builder.AddComponentParameter(67, "AriaLabel", L["DeployCenterAdmin.PipelineEditor.Graph.Title"]);
  builder.CloseComponent();
  builder.CloseElement();
  }

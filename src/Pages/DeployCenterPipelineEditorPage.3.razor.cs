@@ -134,8 +134,8 @@ public partial class DeployCenterPipelineEditorPage
                 stack.AddComponentParameter(57, "Class", "sx-dcp-depends");
                 // Candidates and the current selection are cast to IEnumerable<string> so the
                 // parameter types match what SxListbox<string> expects.
-                stack.AddComponentParameter(58, "Items", (IEnumerable<string>)model.DependsOnCandidates);
-                stack.AddComponentParameter(59, "SelectedOptions", (IEnumerable<string>)model.JobDependsOn);
+                stack.AddComponentParameter(58, "Items", model.DependsOnCandidates);
+                stack.AddComponentParameter(59, "SelectedOptions", model.JobDependsOn);
                 stack.AddComponentParameter(60, "SelectedOptionsChanged",
                     EventCallback.Factory.Create<IEnumerable<string>>(this, e => { model.SetJobDependsOn(e); }));
                 stack.AddComponentParameter(61, "OptionTemplate", DependsOnOption(model));
@@ -189,7 +189,7 @@ public partial class DeployCenterPipelineEditorPage
 
                     stack.OpenComponent<SxSelect<string>>(86);
                     stack.AddComponentParameter(87, "Class", "sx-dcp-row-op");
-                    stack.AddComponentParameter(88, "Options", (IEnumerable<string>)DeployCenterPipelineEditorPageModel.RequirementOps);
+                    stack.AddComponentParameter(88, "Options", DeployCenterPipelineEditorPageModel.RequirementOps);
                     stack.AddComponentParameter(89, "Value", requirement.Op);
                     stack.AddComponentParameter(90, "ValueChanged",
                         EventCallback.Factory.Create<string>(this, v => { model.SetRequirementOp(index, v); }));
@@ -298,7 +298,7 @@ public partial class DeployCenterPipelineEditorPage
                         stack.AddComponentParameter(142, "Class", "sx-dcp-row-from");
                         // The row's current FromJob is passed in, so each row builds its own
                         // option list rather than sharing one list across rows.
-                        stack.AddComponentParameter(143, "Options", (IEnumerable<string>)InputFromJobOptions(model, input.FromJob));
+                        stack.AddComponentParameter(143, "Options", InputFromJobOptions(model, input.FromJob));
                         stack.AddComponentParameter(144, "Value", input.FromJob);
                         stack.AddComponentParameter(145, "ValueChanged",
                             EventCallback.Factory.Create<string>(this, v => { model.SetArtifactInputFromJob(index, v); }));

@@ -86,7 +86,7 @@ namespace BrinoRex.DeployCenter.Admin.Pages
 
                         // Step metadata
                         form.OpenComponent<SxInput>(5);
-                        form.AddComponentParameter(6, "Label", (string)L["DeployCenterAdmin.PipelineEditor.Editor.Name"]);
+                        form.AddComponentParameter(6, "Label", L["DeployCenterAdmin.PipelineEditor.Editor.Name"]);
                         form.AddComponentParameter(7, "Required", true);
                         form.AddComponentParameter(8, "Value", model.StepName);
                         // A null from the input is stored as an empty string, so StepName is never
@@ -94,7 +94,7 @@ namespace BrinoRex.DeployCenter.Admin.Pages
                         // waiting for blur.
                         form.AddComponentParameter(9, "ValueChanged", EventCallback.Factory.Create<string>(this, v => { model.StepName = v ?? ""; }));
                         form.AddComponentParameter(10, "Immediate", true);
-                        form.AddComponentParameter(11, "AriaLabel", (string)L["DeployCenterAdmin.PipelineEditor.Editor.Name"]);
+                        form.AddComponentParameter(11, "AriaLabel", L["DeployCenterAdmin.PipelineEditor.Editor.Name"]);
                         form.CloseComponent();
 
                         form.OpenComponent<SxStack>(12);
@@ -109,7 +109,7 @@ namespace BrinoRex.DeployCenter.Admin.Pages
                                 text.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Editor.Handler"])));
                             section.CloseComponent();
                             section.OpenComponent<SxSelect<string>>(3);
-                            section.AddComponentParameter(4, "Options", (IEnumerable<string>)DeployCenterPipelineEditorPageModel.HandlerTypeCatalog);
+                            section.AddComponentParameter(4, "Options", DeployCenterPipelineEditorPageModel.HandlerTypeCatalog);
                             section.AddComponentParameter(5, "Value", model.HandlerType);
                             // A null selection falls back to "mock", so HandlerType always holds a
                             // value. AllowClear is false, so the user cannot pick "no handler".
@@ -121,7 +121,7 @@ namespace BrinoRex.DeployCenter.Admin.Pages
                             // it does not change a HandlerType that already holds that value.
                             section.AddComponentParameter(9, "DisabledOptionSelector", new Func<string, bool>(t => t == "manual.approval" && model.SelectedJobHasOtherSteps));
                             section.AddComponentParameter(10, "OptionTemplate", HandlerOption(model));
-                            section.AddComponentParameter(11, "AriaLabel", (string)L["DeployCenterAdmin.PipelineEditor.Editor.Handler"]);
+                            section.AddComponentParameter(11, "AriaLabel", L["DeployCenterAdmin.PipelineEditor.Editor.Handler"]);
                             section.CloseComponent();
                         }));
                         form.CloseComponent();
@@ -137,8 +137,8 @@ namespace BrinoRex.DeployCenter.Admin.Pages
                         form.AddComponentParameter(22, "LabelSelector", new Func<string, string>(key => TemplateLabel(model, key)));
                         form.AddComponentParameter(23, "Value", model.SelectedTemplateKey);
                         form.AddComponentParameter(24, "ValueChanged", EventCallback.Factory.Create<string>(this, v => { model.SelectedTemplateKey = v; }));
-                        form.AddComponentParameter(25, "Placeholder", (string)L["DeployCenterAdmin.PipelineEditor.Editor.TemplatePlaceholder"]);
-                        form.AddComponentParameter(26, "AriaLabel", (string)L["DeployCenterAdmin.PipelineEditor.Editor.Template"]);
+                        form.AddComponentParameter(25, "Placeholder", L["DeployCenterAdmin.PipelineEditor.Editor.TemplatePlaceholder"]);
+                        form.AddComponentParameter(26, "AriaLabel", L["DeployCenterAdmin.PipelineEditor.Editor.Template"]);
                         form.CloseComponent();
                         form.OpenComponent<SxButton>(27);
                         form.AddComponentParameter(28, "Appearance", ButtonAppearance.Outline);
@@ -162,7 +162,7 @@ namespace BrinoRex.DeployCenter.Admin.Pages
                             // The applied version is passed as a format argument, so the resource
                             // string decides where the number appears, e.g. version 3 filling its
                             // placeholder.
-                            form.AddComponentParameter(35, "Content", (string)L["DeployCenterAdmin.PipelineEditor.Editor.AppliedVersion", appliedTemplateVersion]);
+                            form.AddComponentParameter(35, "Content", L["DeployCenterAdmin.PipelineEditor.Editor.AppliedVersion", appliedTemplateVersion]);
                             form.AddComponentParameter(36, "Appearance", BadgeAppearance.Tint);
                             form.CloseComponent();
                         }
@@ -258,8 +258,8 @@ namespace BrinoRex.DeployCenter.Admin.Pages
                             // minute. This bound comes from the input control alone; nothing in
                             // this form enforces it.
                             section.AddComponentParameter(6, "Min", "1");
-                            section.AddComponentParameter(7, "Placeholder", (string)L["DeployCenterAdmin.PipelineEditor.Editor.TimeoutPlaceholder"]);
-                            section.AddComponentParameter(8, "AriaLabel", (string)L["DeployCenterAdmin.PipelineEditor.Editor.Timeout"]);
+                            section.AddComponentParameter(7, "Placeholder", L["DeployCenterAdmin.PipelineEditor.Editor.TimeoutPlaceholder"]);
+                            section.AddComponentParameter(8, "AriaLabel", L["DeployCenterAdmin.PipelineEditor.Editor.Timeout"]);
                             section.CloseComponent();
                         }));
                         form.CloseComponent();

@@ -219,7 +219,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                     // ids only.
                     builder.AddComponentParameter(519, nameof(SxListbox<Guid>.LabelSelector), new Func<Guid, string>(id => model.PipelineName(id)));
                     // A null allow-list shows as no pipelines selected.
-                    builder.AddComponentParameter(520, nameof(SxListbox<Guid>.SelectedOptions), (IEnumerable<Guid>)(target.AllowedPipelineIds ?? Array.Empty<Guid>()));
+                    builder.AddComponentParameter(520, nameof(SxListbox<Guid>.SelectedOptions), (target.AllowedPipelineIds ?? Array.Empty<Guid>()));
                     builder.AddComponentParameter(521, nameof(SxListbox<Guid>.SelectedOptionsChanged), EventCallback.Factory.Create<IEnumerable<Guid>>(this, selected =>
                     {
                         // A null selection is stored as an empty set, so the target never holds

@@ -15,23 +15,23 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         __builder9.OpenComponent<BrinoRex.Blazor.Components.SxStack>(281);
         // TypeCheck<T> makes a wrong parameter type fail at compile time instead of when the
         // component sets its parameters.
-        __builder9.AddComponentParameter(282, "Orientation", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.StackOrientation>(BrinoRex.Blazor.Components.StackOrientation.Vertical));
-        __builder9.AddComponentParameter(283, "Gap", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Medium));
-        __builder9.AddComponentParameter(284, "HorizontalAlignment", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.HorizontalAlignment>(BrinoRex.Blazor.Components.HorizontalAlignment.Center));
-        __builder9.AddComponentParameter(285, "Style", (object) "padding: var(--sx-spacing-xl);");
+        __builder9.AddComponentParameter(282, "Orientation", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.StackOrientation>(BrinoRex.Blazor.Components.StackOrientation.Vertical));
+        __builder9.AddComponentParameter(283, "Gap", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Medium));
+        __builder9.AddComponentParameter(284, "HorizontalAlignment", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.HorizontalAlignment>(BrinoRex.Blazor.Components.HorizontalAlignment.Center));
+        __builder9.AddComponentParameter(285, "Style", "padding: var(--sx-spacing-xl);");
         // The icon and text are nested as ChildContent so the stack's vertical gap and centring
         // apply to both.
         __builder9.AddAttribute(286, "ChildContent", (RenderFragment) (__builder10 =>
         {
           __builder10.OpenComponent<BrinoRex.Blazor.Components.SxIcon>(287);
-          __builder10.AddComponentParameter(288, "Name", (object) "key");
-          __builder10.AddComponentParameter(289, "Style", (object) "font-size: 2rem; color: var(--sx-colorNeutralForeground3);");
+          __builder10.AddComponentParameter(288, "Name", "key");
+          __builder10.AddComponentParameter(289, "Style", "font-size: 2rem; color: var(--sx-colorNeutralForeground3);");
           __builder10.CloseComponent();
           // This whitespace markup keeps the spacing between the icon and the text as written in
           // the markup.
           __builder10.AddMarkupContent(290, "\n                                                ");
           __builder10.OpenComponent<BrinoRex.Blazor.Components.SxTypography>(291);
-          __builder10.AddComponentParameter(292, "Variant", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.TypographyVariant>(BrinoRex.Blazor.Components.TypographyVariant.Body));
+          __builder10.AddComponentParameter(292, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.TypographyVariant>(BrinoRex.Blazor.Components.TypographyVariant.Body));
           // This is the empty state of the token list. It is built as its own method so the
           // placeholder can be rendered wherever no visible token is present.
           __builder10.AddAttribute(293, "ChildContent", (RenderFragment) (__builder11 => __builder11.AddContent(294, L["DeployCenterAdmin.Runners.Tokens.NoVisible"])));
@@ -235,7 +235,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
     {
         // The body may render while no runner is pending, for example during the closing
         // transition. The empty-string fallback keeps the formatted message from receiving null.
-        __builder8.AddContent(1115, L["DeployCenterAdmin.Runners.Detail.DisableConfirm", (object) (_pendingDisable?.Name ?? "")]);
+        __builder8.AddContent(1115, L["DeployCenterAdmin.Runners.Detail.DisableConfirm", _pendingDisable?.Name ?? ""]);
     }
 
     /// <summary>
@@ -270,7 +270,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
     private void BuildRevokeAccessConfirmBody(RenderTreeBuilder __builder8)
     {
         // An empty name stands in while nothing is pending, so the format argument is never null.
-        __builder8.AddContent(1148, L["DeployCenterAdmin.Runners.Detail.RevokeAccessConfirm", (object) (_pendingAccessRevoke?.Name ?? "")]);
+        __builder8.AddContent(1148, L["DeployCenterAdmin.Runners.Detail.RevokeAccessConfirm", _pendingAccessRevoke?.Name ?? ""]);
     }
 
     private void CancelRevokeAccess()
@@ -299,7 +299,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
     private void BuildDeleteConfirmBody(RenderTreeBuilder __builder8)
     {
-        __builder8.AddContent(1183, L["DeployCenterAdmin.Runners.Detail.DeleteConfirm", (object) (_pendingDelete?.Name ?? "")]);
+        __builder8.AddContent(1183, L["DeployCenterAdmin.Runners.Detail.DeleteConfirm", _pendingDelete?.Name ?? ""]);
     }
 
     private void CancelDelete()
@@ -330,7 +330,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
     private void BuildRevokeTokenConfirmBody(RenderTreeBuilder __builder8)
     {
-        __builder8.AddContent(1218, L["DeployCenterAdmin.Runners.Tokens.RevokeConfirm", (object) (_pendingRevoke?.Name ?? "")]);
+        __builder8.AddContent(1218, L["DeployCenterAdmin.Runners.Tokens.RevokeConfirm", _pendingRevoke?.Name ?? ""]);
     }
 
     private void CancelRevokeToken()
@@ -390,26 +390,26 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
     private void BuildAccessDenied(RenderTreeBuilder __builder2)
     {
         __builder2.OpenComponent<BrinoRex.Blazor.Components.SxPageHeader>(1275);
-        __builder2.AddComponentParameter(1276, "Title", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(L["DeployCenterAdmin.Runners.Title"]));
-        __builder2.AddComponentParameter(1277, "Icon", (object) "microchip");
+        __builder2.AddComponentParameter(1276, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(L["DeployCenterAdmin.Runners.Title"]));
+        __builder2.AddComponentParameter(1277, "Icon", "microchip");
         __builder2.CloseComponent();
         __builder2.AddMarkupContent(1278, "\n        ");
         __builder2.OpenComponent<BrinoRex.Blazor.Components.SxStack>(1279);
-        __builder2.AddComponentParameter(1280, "Orientation", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.StackOrientation>(BrinoRex.Blazor.Components.StackOrientation.Vertical));
-        __builder2.AddComponentParameter(1281, "Gap", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Large));
-        __builder2.AddComponentParameter(1282, "HorizontalAlignment", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.HorizontalAlignment>(BrinoRex.Blazor.Components.HorizontalAlignment.Center));
-        __builder2.AddComponentParameter(1283, "Style", (object) "padding: var(--sx-spacing-xl) 0;");
+        __builder2.AddComponentParameter(1280, "Orientation", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.StackOrientation>(BrinoRex.Blazor.Components.StackOrientation.Vertical));
+        __builder2.AddComponentParameter(1281, "Gap", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Large));
+        __builder2.AddComponentParameter(1282, "HorizontalAlignment", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.HorizontalAlignment>(BrinoRex.Blazor.Components.HorizontalAlignment.Center));
+        __builder2.AddComponentParameter(1283, "Style", "padding: var(--sx-spacing-xl) 0;");
         // The padding here is vertical only, unlike the token placeholder, because the page header
         // already sets the horizontal inset.
         __builder2.AddAttribute(1284, "ChildContent", (RenderFragment) (__builder3 =>
         {
           __builder3.OpenComponent<BrinoRex.Blazor.Components.SxIcon>(1285);
-          __builder3.AddComponentParameter(1286, "Name", (object) "lock");
-          __builder3.AddComponentParameter(1287, "Style", (object) "font-size: 4rem; color: var(--sx-colorNeutralForeground3);");
+          __builder3.AddComponentParameter(1286, "Name", "lock");
+          __builder3.AddComponentParameter(1287, "Style", "font-size: 4rem; color: var(--sx-colorNeutralForeground3);");
           __builder3.CloseComponent();
           __builder3.AddMarkupContent(1288, "\n            ");
           __builder3.OpenComponent<BrinoRex.Blazor.Components.SxTypography>(1289);
-          __builder3.AddComponentParameter(1290, "Variant", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.TypographyVariant>(BrinoRex.Blazor.Components.TypographyVariant.Title3));
+          __builder3.AddComponentParameter(1290, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.TypographyVariant>(BrinoRex.Blazor.Components.TypographyVariant.Title3));
           __builder3.AddAttribute(1291, "ChildContent", (RenderFragment) (__builder4 => __builder4.AddContent(1292, L["DeployCenterAdmin.AccessDenied"])));
           __builder3.CloseComponent();
         }));
@@ -645,28 +645,28 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         internal void BuildPageContent(RenderTreeBuilder __builder3)
         {
             __builder3.OpenComponent<BrinoRex.Blazor.Components.SxPageHeader>(8);
-            __builder3.AddComponentParameter(9, "Title", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(page.L["DeployCenterAdmin.Runners.Title"]));
-            __builder3.AddComponentParameter(10, "Description", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(page.L["DeployCenterAdmin.Runners.Subtitle"]));
-            __builder3.AddComponentParameter(11, "Icon", (object) "microchip");
+            __builder3.AddComponentParameter(9, "Title", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(page.L["DeployCenterAdmin.Runners.Title"]));
+            __builder3.AddComponentParameter(10, "Description", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(page.L["DeployCenterAdmin.Runners.Subtitle"]));
+            __builder3.AddComponentParameter(11, "Icon", "microchip");
             __builder3.CloseComponent();
             __builder3.AddMarkupContent(12, "\n                ");
             __builder3.OpenComponent<BrinoRex.Blazor.Components.SxSection>(13);
-            __builder3.AddComponentParameter(14, "GutterSize", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Small));
-            __builder3.AddComponentParameter(15, "Fill", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+            __builder3.AddComponentParameter(14, "GutterSize", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Small));
+            __builder3.AddComponentParameter(15, "Fill", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
             // A new delegate is created here on each call, unlike the page box content below,
             // which is cached.
-            __builder3.AddAttribute(16, "ChildContent", (MulticastDelegate) new Microsoft.AspNetCore.Components.RenderFragment(BuildPageBox));
+            __builder3.AddAttribute(16, "ChildContent", new Microsoft.AspNetCore.Components.RenderFragment(BuildPageBox));
             __builder3.CloseComponent();
         }
 
         internal void BuildPageBox(RenderTreeBuilder __builder4)
         {
             __builder4.OpenComponent<BrinoRex.Blazor.Components.SxPageBox>(17);
-            __builder4.AddComponentParameter(18, "Fill", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-            __builder4.AddComponentParameter(19, "PaddingSize", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Small));
+            __builder4.AddComponentParameter(18, "Fill", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+            __builder4.AddComponentParameter(19, "PaddingSize", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BrinoRex.Blazor.Components.ControlSize>(BrinoRex.Blazor.Components.ControlSize.Small));
             // The fragment is created on first use and reused afterwards, so the page box receives
             // the same delegate instance on every render of this scope.
-            __builder4.AddAttribute(20, "ChildContent", (MulticastDelegate) (pageBoxContent ?? (pageBoxContent = new Microsoft.AspNetCore.Components.RenderFragment(BuildPageBoxContent))));
+            __builder4.AddAttribute(20, "ChildContent", (pageBoxContent ?? (pageBoxContent = new Microsoft.AspNetCore.Components.RenderFragment(BuildPageBoxContent))));
             __builder4.CloseComponent();
         }
 

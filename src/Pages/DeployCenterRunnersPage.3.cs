@@ -120,7 +120,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<SxSelect<string>>(1038);
-        builder.AddComponentParameter(1039, "Options", (IEnumerable<string>)new[] { "execution", "provisioner" });
+        builder.AddComponentParameter(1039, "Options", new[] { "execution", "provisioner" });
         builder.AddComponentParameter(1040, "Value", model.NewTokenRole);
         // Clearing is disabled below. A null value still falls back to "execution", so the role is
         // always one of the two options and the pipeline scope section stays visible by default.
@@ -166,7 +166,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 builder.AddComponentParameter(1071, "LabelSelector", new Func<Guid, string>(id => model.PipelineName(id)));
                 // The cast picks the `IEnumerable<Guid>` parameter type the listbox expects for
                 // its selection.
-                builder.AddComponentParameter(1072, "SelectedOptions", (IEnumerable<Guid>)model.NewTokenAllowedPipelineIds);
+                builder.AddComponentParameter(1072, "SelectedOptions", model.NewTokenAllowedPipelineIds);
                 builder.AddComponentParameter(1073, "SelectedOptionsChanged", EventCallback.Factory.Create<IEnumerable<Guid>>(this, (Action<IEnumerable<Guid>>)(v => model.SetNewTokenPipelineScope(v))));
                 builder.AddComponentParameter(1074, "Height", "9rem");
                 builder.AddComponentParameter(1075, "AriaLabel", L["DeployCenterAdmin.Runners.Tokens.PipelineScope"]);

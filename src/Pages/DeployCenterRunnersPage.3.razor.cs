@@ -20,7 +20,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         {
             builder.OpenComponent<SxTabPanel>(25);
             builder.AddComponentParameter(26, "Id", "runners");
-            builder.AddComponentParameter(27, "Label", (string)page.L["DeployCenterAdmin.Runners.Tabs.Runners"]);
+            builder.AddComponentParameter(27, "Label", page.L["DeployCenterAdmin.Runners.Tabs.Runners"]);
             builder.AddComponentParameter(28, "Icon", "microchip");
             // The fragment is created once and cached in the field, so later renders pass the same
             // delegate instance instead of allocating a new one each time.
@@ -30,7 +30,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
             builder.OpenComponent<SxTabPanel>(218);
             builder.AddComponentParameter(219, "Id", "tokens");
-            builder.AddComponentParameter(220, "Label", (string)page.L["DeployCenterAdmin.Runners.Tabs.Tokens"]);
+            builder.AddComponentParameter(220, "Label", page.L["DeployCenterAdmin.Runners.Tabs.Tokens"]);
             builder.AddComponentParameter(221, "Icon", "key");
             builder.AddAttribute(222, "ChildContent", tokensPanel ??= new RenderFragment(BuildTokensPanel));
             builder.CloseComponent();
@@ -38,7 +38,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
             builder.OpenComponent<SxTabPanel>(366);
             builder.AddComponentParameter(367, "Id", "provisioning");
-            builder.AddComponentParameter(368, "Label", (string)page.L["DeployCenterAdmin.Runners.Tabs.Provisioning"]);
+            builder.AddComponentParameter(368, "Label", page.L["DeployCenterAdmin.Runners.Tabs.Provisioning"]);
             builder.AddComponentParameter(369, "Icon", "server");
             builder.AddAttribute(370, "ChildContent", secondPanel ??= new RenderFragment(BuildSecondPanel));
             builder.CloseComponent();
@@ -59,13 +59,13 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
             builder.OpenElement(35, "div");
             builder.AddAttribute(36, "class", "sx-dcr-toolbar");
             builder.AddAttribute(37, "role", "toolbar");
-            builder.AddAttribute(38, "aria-label", (string)page.L["DeployCenterAdmin.Runners.Tabs.Runners"]);
+            builder.AddAttribute(38, "aria-label", page.L["DeployCenterAdmin.Runners.Tabs.Runners"]);
 
             builder.OpenElement(39, "span");
             builder.AddAttribute(40, "class", "sx-dcr-summary");
             // The summary resource takes two arguments, the number of runners online and the total
             // number of runners, e.g. 3 of 5 online.
-            builder.AddContent(41, (string)page.L["DeployCenterAdmin.Runners.Summary", model.OnlineCount, model.Runners.Count]);
+            builder.AddContent(41, page.L["DeployCenterAdmin.Runners.Summary", model.OnlineCount, model.Runners.Count]);
             builder.CloseElement();
             builder.AddMarkupContent(42, "\n                                        ");
 

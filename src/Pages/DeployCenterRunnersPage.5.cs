@@ -115,7 +115,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         {
             builder.OpenComponent<SxBadge>(9);
             builder.AddComponentParameter(10, "Appearance", BadgeAppearance.Success);
-            builder.AddComponentParameter(11, "Content", (string)L["DeployCenterAdmin.Runners.Provisioning.ScopeCount", scopeCount]);
+            builder.AddComponentParameter(11, "Content", L["DeployCenterAdmin.Runners.Provisioning.ScopeCount", scopeCount]);
             builder.CloseComponent();
             // The scope badge and the warning badge are mutually exclusive. This return stops the
             // "scope required" warning from also rendering once at least one pipeline is allowed.
@@ -124,7 +124,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
         builder.OpenComponent<SxBadge>(12);
         builder.AddComponentParameter(13, "Appearance", BadgeAppearance.Warning);
-        builder.AddComponentParameter(14, "Content", (string)L["DeployCenterAdmin.Runners.Acl.ScopeRequiredBadge"]);
+        builder.AddComponentParameter(14, "Content", L["DeployCenterAdmin.Runners.Acl.ScopeRequiredBadge"]);
         builder.CloseComponent();
     };
 
@@ -205,7 +205,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "sx-dcr-provision-list");
         builder.AddAttribute(2, "role", "list");
-        builder.AddAttribute(3, "aria-label", (string)L["DeployCenterAdmin.Runners.Provisioning.Result"]);
+        builder.AddAttribute(3, "aria-label", L["DeployCenterAdmin.Runners.Provisioning.Result"]);
         foreach (var target in result.Targets)
         {
             builder.OpenElement(4, "div");

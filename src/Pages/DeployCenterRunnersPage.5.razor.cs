@@ -378,7 +378,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                         builder.AddComponentParameter(872, "LabelSelector", new Func<Guid, string>(id => model.Pipelines.FirstOrDefault(p => p.Id == id)?.Name ?? id.ToString()));
                         // The listbox is bound to the draft set, not to the saved list. Changes
                         // stay local until SaveAclAsync runs.
-                        builder.AddComponentParameter(873, "SelectedOptions", (IEnumerable<Guid>)model.AclDraftPipelineIds);
+                        builder.AddComponentParameter(873, "SelectedOptions", model.AclDraftPipelineIds);
                         // Each change is routed through OnAclSelectionChanged, so the dirty flag
                         // and the draft are updated in one place.
                         builder.AddComponentParameter(874, "SelectedOptionsChanged", EventCallback.Factory.Create<IEnumerable<Guid>>(this, new Action<IEnumerable<Guid>>(ids => model.SetAclDraft(ids))));

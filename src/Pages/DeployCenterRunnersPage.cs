@@ -42,7 +42,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
       // The allowed-VM choices come from the provisioning targets after projecting and filtering.
       // Selections outside this list are not offered here.
       __builder8.AddComponentParameter(388, "Items", model.ProvisioningTargets.Select(Lambdas.Instance.SelectVmName).Where(Lambdas.Instance.IsNotEmpty));
-      __builder8.AddComponentParameter(389, "SelectedOptions", (IEnumerable<string>)model.ProvisioningAllowedVmNames);
+      __builder8.AddComponentParameter(389, "SelectedOptions", model.ProvisioningAllowedVmNames);
       allowedVmNamesHandler ??= new System.Action<IEnumerable<string>>(OnAllowedVmNamesChanged);
       __builder8.AddComponentParameter(390, "SelectedOptionsChanged", EventCallback.Factory.Create<IEnumerable<string>>(page, allowedVmNamesHandler));
       __builder8.AddComponentParameter(391, "Height", "5rem");
@@ -104,7 +104,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
       // item to its display text.
       __builder8.AddComponentParameter(433, "Items", model.ProvisioningTargets.Select(Lambdas.Instance.SelectRunnerName).Where(Lambdas.Instance.IsNotBlank).Select(Lambdas.Instance.SelectName));
       __builder8.AddComponentParameter(434, "LabelSelector", new System.Func<string, string>(Lambdas.Instance.SelectDisplayName));
-      __builder8.AddComponentParameter(435, "SelectedOptions", (IEnumerable<string>)model.ProvisioningRunTargetNames);
+      __builder8.AddComponentParameter(435, "SelectedOptions", model.ProvisioningRunTargetNames);
       runTargetNamesHandler ??= new System.Action<IEnumerable<string>>(OnRunTargetNamesChanged);
       __builder8.AddComponentParameter(436, "SelectedOptionsChanged", EventCallback.Factory.Create<IEnumerable<string>>(page, runTargetNamesHandler));
       __builder8.AddComponentParameter(437, "Height", "5.5rem");
