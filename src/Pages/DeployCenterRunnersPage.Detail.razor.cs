@@ -11,7 +11,7 @@ using BrinoRex.DeployCenter.Admin.Services;
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
 /// <summary>
-/// Runner administration (PRD 16.14): fleet health overview plus per-runner
+/// Runner administration: fleet health overview plus per-runner
 /// identity/status, pipeline access control and lifecycle actions.
 /// </summary>
 public partial class DeployCenterRunnersPage : LocalizedComponentBase
@@ -322,7 +322,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 builder.CloseElement();
             }
 
-            // ---- Pipeline access control (PRD 16.14.2) ------------------------
+            // ---- Pipeline access control --------------------------------------
             // Embedded runners show an explanation only; dedicated runners show a
             // multi-select of the pipeline catalog plus a Save button.
             // Provisioners execute no pipeline deployment steps, so access
@@ -416,7 +416,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
                 }
             }
 
-            // ---- Active jobs (PRD 16.14.5) -----------------------------------
+            // ---- Active jobs -------------------------------------------------
             // Each active row carries the pipeline's own name, not the bare job
             // execution id — the detail drawer answers "which pipelines is this
             // runner busy with?" — the id stays on the link target, so the click

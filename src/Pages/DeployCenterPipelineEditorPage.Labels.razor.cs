@@ -3,7 +3,7 @@ using BrinoRex.DeployCenter.Admin.Services;
 
 namespace BrinoRex.DeployCenter.Admin.Pages;
 
-/// <summary>The editor's small members: the model the host built, labels, and the texts the decompiled dialogs render.</summary>
+/// <summary>The editor's small members: the model the host built, labels, and the texts its dialogs render.</summary>
 public partial class DeployCenterPipelineEditorPage
 {
     /// <summary>The model the host built through <see cref="CreateModel"/>.</summary>
@@ -40,7 +40,7 @@ public partial class DeployCenterPipelineEditorPage
         b.AddContent(2, L["DeployCenterAdmin.PipelineEditor.Yaml.Exporting"]);
     }
 
-    /// <summary>The page and model the decompiled dialog bodies render with, and their YAML parts.</summary>
+    /// <summary>The page and model the dialog bodies render with, and their YAML parts.</summary>
     private sealed partial class EditorDialogs
     {
         internal DeployCenterPipelineEditorPage page = null!;
