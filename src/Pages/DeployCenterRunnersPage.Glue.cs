@@ -30,8 +30,6 @@ public partial class DeployCenterRunnersPage
         new(L["DeployCenterAdmin.Runners.Tokens.Expiry.ExpiresAt"], DeployCenterRunnerTokenExpiryOption.ExpiresAt),
     ];
 
-    private string Txt(string key) => L[key];
-
     /// <summary>The toolbar's one action, Refresh, reloads the page.</summary>
     private EventCallback Click(DeployCenterRunnersPageModel.Action action)
         => EventCallback.Factory.Create(this, () => m_Model?.LoadAsync() ?? Task.CompletedTask);

@@ -59,7 +59,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
         // Before the model is injected, the button is replaced by a loading text, so the builder
         // below can use the model without a null check.
         if (m_Model == null)
-            return builder => builder.AddContent(0, Txt("DeployCenterAdmin.UiText.Loading"));
+            return builder => builder.AddContent(0, L["DeployCenterAdmin.UiText.Loading"]);
 
         return builder =>
         {
@@ -293,6 +293,6 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
         // On refusal the drawer stays open, and a warning shows with the model's close prompt so
         // staff know what is still pending.
-        UI?.Add(this, $"{Txt("DeployCenterAdmin.UiText.DrawerCloseBlocked")} {model.ClosePrompt}", NotificationState.Warning);
+        UI?.Add(this, $"{L["DeployCenterAdmin.UiText.DrawerCloseBlocked"]} {model.ClosePrompt}", NotificationState.Warning);
     }
 }
