@@ -48,7 +48,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
             // after the click, not this nested class.
             builder.AddComponentParameter(290, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(page, () => model.CancelDeleteJob()));
             builder.AddComponentParameter(291, "AgentLabel", "Cancel deleting the job");
-            builder.AddAttribute(292, "ChildContent", new RenderFragment(page.BuildDeleteJobCancelLabel));
+            builder.AddAttribute(292, "ChildContent", new RenderFragment(page.BuildCancelLabel));
             builder.CloseComponent();
             builder.AddMarkupContent(294, "\n                                    ");
             builder.OpenComponent<SxButton>(295);
@@ -109,7 +109,7 @@ public partial class DeployCenterPipelineEditorPage : BrinoRex.Blazor.Components
             builder.AddComponentParameter(325, "Appearance", ButtonAppearance.Subtle);
             builder.AddComponentParameter(326, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(page, () => model.CancelDeleteStep()));
             builder.AddComponentParameter(327, "AgentLabel", "Cancel deleting the pipeline step");
-            builder.AddAttribute(328, "ChildContent", new RenderFragment(page.BuildDeleteStepCancelLabel));
+            builder.AddAttribute(328, "ChildContent", new RenderFragment(page.BuildCancelLabel));
             builder.CloseComponent();
             builder.AddMarkupContent(330, "\n                                    ");
             builder.OpenComponent<SxButton>(331);

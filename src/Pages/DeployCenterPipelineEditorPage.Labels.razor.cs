@@ -21,10 +21,9 @@ public partial class DeployCenterPipelineEditorPage
         => model.ArtifactInputCandidates.Contains(fromJob) ? [.. model.ArtifactInputCandidates] : [fromJob, .. model.ArtifactInputCandidates];
 
     private void BuildDeleteJobConfirmBody(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Jobs.DeleteConfirmBody"]);
-    private void BuildDeleteJobCancelLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Cancel"]);
+    private void BuildCancelLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Cancel"]);
     private void BuildDeleteJobConfirmLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Jobs.DeleteConfirm"]);
     private void BuildDeleteStepConfirmBody(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Steps.DeleteConfirmBody"]);
-    private void BuildDeleteStepCancelLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Cancel"]);
     private void BuildDeleteStepConfirmLabel(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Steps.DeleteConfirm"]);
     private void BuildUnsavedEditorBody(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Editor.UnsavedBody"]);
     private void BuildUnsavedGraphBody(RenderTreeBuilder b) => b.AddContent(0, L["DeployCenterAdmin.PipelineEditor.Graph.UnsavedBody"]);

@@ -60,8 +60,6 @@ public partial class DeployCenterRunnersPage
 
     private sealed partial class PageRenderScope
     {
-        internal void BuildPageBoxContent(RenderTreeBuilder builder) => BuildTabs(builder);
-
         internal Func<Task>? reloadHandler, saveTopologyHandler, buildPlanHandler;
         internal RenderFragment? errorContent, emptyStateContent, emptyState, runnersGrid, runnersTabContent, runnersTab, tokensPanel, provisioningContent, provisioningFooter, secondPanel;
         internal Action? dismissRunnerMissingHandler, showTokensTabHandler;

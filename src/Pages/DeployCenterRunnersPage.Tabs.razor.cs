@@ -16,7 +16,7 @@ public partial class DeployCenterRunnersPage : LocalizedComponentBase
 
     private sealed partial class PageRenderScope
     {
-        internal void BuildTabs(RenderTreeBuilder builder)
+        internal void BuildPageBoxContent(RenderTreeBuilder builder)
         {
             builder.OpenComponent<SxTabPanel>(25);
             builder.AddComponentParameter(26, "Id", "runners");
